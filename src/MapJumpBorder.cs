@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class MapJumpBorder : MonoBehaviour
+{
+    public Transform child;
+
+    public void SetSize(float size)
+    {
+        this.child.SetLocalY(size);
+    }
+}
