@@ -13,6 +13,9 @@ public class ConnectionHelper : MonoBehaviour
 
 	public ConnectionStage stage;
 
+	// Address probed to tell whether the internet is reachable
+	public string probeUrl = "http://google.com";
+
 	void Awake()
 	{
 		instance = this;
@@ -74,7 +77,7 @@ public class ConnectionHelper : MonoBehaviour
 	public IEnumerator DoConnected(System.Action<bool> result)
 	{
 		// Creates a new WWW object
-		WWW www = new WWW("http://google.com");
+		WWW www = new WWW(probeUrl);
 		Debug.LogWarning("Checking network...");
 
 		// Set flag

@@ -274,7 +274,7 @@ public class FirebaseHelper : MonoBehaviour
                     }
                     else
                     {
-                        status = dependencystatus;
+                        status = FirebaseStatus.IsFaulted;
                         GameUIManager.Toast.ShowWaring("Google Play services are needed for the game works correctly.");
                         UILogView.LogError("[Firebase] Initialize: " + dependencystatus);
                     }

@@ -187,7 +187,7 @@ public class PlayerController : MonoBehaviour
 
         if (elapsedTime > 0.2f && nextAction != null)
         {
-            if (nextAction.mapType >= MapType.LEFTUP || nextAction.isJump)
+            if (nextAction.mapType >= MapType.UP || nextAction.isJump)
             {
                 var dis = (nextAction.point - transform.position).magnitude;
                 var bonus = GameUIManager.GetBonusByRange(dis);

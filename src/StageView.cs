@@ -264,10 +264,10 @@ public class StageView : MonoBehaviour
             yield return GameUIManager.instance.GetContent<AudioClip>(GameUIManager.curTrack, 
                 (content, status) =>
                 {
-                    // Null content, or any status other than None, is stored in loadingStatus. A
+                    // Null content, or any status other than Done, is stored in loadingStatus. A
                     // clip already in allMusics under the same source name is kept, and the new
                     // one is not added.
-                    if(content != null && status == (int)AssetBundleStatus.None)
+                    if(content != null && status == (int)AssetBundleStatus.Done)
                     {
                         if(!UIManager.instance.allMusics.ContainsKey(GameUIManager.curTrack.source))
                         {
@@ -288,7 +288,7 @@ public class StageView : MonoBehaviour
             yield return GameUIManager.instance.GetContent<byte[]>(GameUIManager.curTrack, 
             (asset, status) =>
             {
-                if(asset != null && status == (int)AssetBundleStatus.None)
+                if(asset != null && status == (int)AssetBundleStatus.Done)
                 {
                     if(!UIManager.instance.allMidis.ContainsKey(GameUIManager.curTrack.note))
                     {
@@ -433,7 +433,7 @@ public class StageView : MonoBehaviour
             stringError_2 = "to download necessary files";
         }
         else if (status == (int)AssetBundleStatus.LostConnection
-                || status == (int)AssetBundleStatus.NoInternetConection)
+                || status == (int)AssetBundleStatus.NoInternet)
         {
             stringError_1 = "Connetion was lost...";
             stringError_2 = ConnectionHelper.instance.noInternetNotice;

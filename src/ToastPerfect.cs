@@ -1,4 +1,4 @@
-using UIAnimation;
+using static UIAnimation;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using UIAnimation;
+using static UIAnimation;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,7 +7,7 @@ public class ToastScore : MonoBehaviour
     public static ToastScore instance;
 
     public Text message;
-    public UIAnimation.UIAnimation anim;
+    public UIAnimation anim;
 
     void Awake()
     {

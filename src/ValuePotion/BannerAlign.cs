@@ -1,0 +1,9 @@
+// Where a ValuePotion banner sits on the screen.
+namespace ValuePotion
+{
+    public enum BannerAlign
+    {
+        Top,
+        Bottom
+    }
+}

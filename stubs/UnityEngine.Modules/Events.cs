@@ -1,0 +1,70 @@
+// Stand-in for UnityEngine.Events: runtime listeners only (no serialized persistent calls).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [NonSerialized]
+        List<Delegate> calls;
+
+        internal List<Delegate> Calls
+        {
+            get { return calls ?? (calls = new List<Delegate>()); }
+        }
+
+        public void RemoveAllListeners()
+        {
+            Calls.Clear();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call)
+        {
+            Calls.Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            Calls.Remove(call);
+        }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in Calls.ToArray())
+            {
+                call();
+            }
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call)
+        {
+            Calls.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            Calls.Remove(call);
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in Calls.ToArray())
+            {
+                call(arg0);
+            }
+        }
+    }
+}
