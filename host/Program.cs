@@ -113,7 +113,7 @@ public static class Program
 
     static GameObject Find(string name, int index)
     {
-        var found = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == name && g.activeInHierarchy).ElementAtOrDefault(index);
+        var found = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => (g.name == name || g.name == name + "(Clone)") && g.activeInHierarchy).ElementAtOrDefault(index);
         if (found == null)
         {
             Console.Out.WriteLine("[Host] no active object named '" + name + "' #" + index);

@@ -360,7 +360,11 @@ public static class GameScenes
         var stages = game.stagesCanvas.gameObject.AddComponent<StageListView>();
         var snap = stages.gameObject.AddComponent<HorizontalScrollSnap>();
         stages.uiListView = snap;
-        snap.onPageChanged.AddListener(page => stages.GetCurrentStage());
+        snap.onPageChanged.AddListener(page =>
+        {
+            stages.IsChanging(false);
+            stages.GetCurrentStage();
+        });
 
         var card = Add<StageView>("Stage", prefabs);
         card.numbText = Label("Numb", card.transform);
@@ -369,6 +373,7 @@ public static class GameScenes
         card.imageGroup = Node("Image Group", card.transform);
         card.image = Picture("Image", card.imageGroup.transform);
         card.imageLoad = Picture("Load", card.imageGroup.transform);
+        card.imageLoad.fillAmount = 0;
         card.imageTimer = Picture("Timer", card.imageGroup.transform);
         card.imageRank = Picture("Rank", card.imageGroup.transform);
         card.listRanks = Enumerable.Range(0, 4).Select(i => blank).ToList();

@@ -121,7 +121,7 @@ namespace UnityEngine
 
         static bool SerializableType(Type t, bool allowCollection)
         {
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || PlainClass(t)) return true;
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t) || PlainClass(t)) return true;
             if (!allowCollection) return false;
             if (t.IsArray) return t.GetArrayRank() == 1 && SerializableType(t.GetElementType(), false);
             return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && SerializableType(t.GetGenericArguments()[0], false);
@@ -142,6 +142,7 @@ namespace UnityEngine
                 return depth < 7 ? New(declared) : null;
             }
             if (v is Object o) return map.TryGetValue(o, out object m) ? m : o;
+            if (v is Delegate d) return !(d.Target is Object to) ? null : map.TryGetValue(to, out object mt) ? Delegate.CreateDelegate(d.GetType(), mt, d.Method) : d;
             Type t = v.GetType();
             if (t.IsValueType || v is string) return v;
             if (v is Array a && t.GetArrayRank() == 1)
@@ -155,7 +156,11 @@ namespace UnityEngine
             {
                 Type et = t.GetGenericArguments()[0];
                 var nl = (IList)Activator.CreateInstance(t);
-                foreach (object e in (IList)v) nl.Add(Copy(e, et, map, engine, depth));
+                foreach (object e in (IList)v)
+                {
+                    object c = Copy(e, et, map, engine, depth);
+                    if (c != null || !(e is Delegate)) nl.Add(c);
+                }
                 return nl;
             }
             if (PlainClass(t))

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events: runtime listeners only (no serialized persistent calls).
+// Stand-in for UnityEngine.Events: listeners held as delegates; those on engine objects are copied like persistent calls.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +10,9 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        [NonSerialized]
+        // Listeners that call a method of an engine object stand for the scene's persistent calls:
+        // Instantiate copies them, pointed at the clone's objects. Others (closures) are not copied.
+        [SerializeField]
         List<Delegate> calls;
 
         internal List<Delegate> Calls
