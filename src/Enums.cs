@@ -31,8 +31,8 @@ public enum CharacterState
     DIE
 }
 
-// Cast to int as error numbers; StageView.DoRollBack's own 5 and 999 must stay apart from the
-// cache and connection codes.
+// Cast to int as error numbers; StageView.DoRollBack's own 5 and 999 and MapRegenaration's 9
+// must stay apart from the cache and connection codes.
 public enum AssetBundleStatus
 {
     None,
@@ -44,9 +44,8 @@ public enum AssetBundleStatus
     AssetNull,
     AssetBundleNull,
     NoInternet,
-    NotUpdatedCache,
-    LostConnection,
-    NoInternetConection
+    NotUpdatedCache = 10,
+    LostConnection
 }
 
 // The first member is the value before initializing starts.
