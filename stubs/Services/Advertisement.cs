@@ -1,4 +1,4 @@
-// Stand-in for Unity Ads: every zone is ready; an ad "plays" for a short unscaled time, then reports Finished.
+// Stand-in for Unity Ads: every zone is ready unless Ready is off; an ad "plays" for a short unscaled time, then reports Finished.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -20,6 +20,9 @@ namespace UnityEngine.Advertisements
         // Stand-in setting: how long an ad plays, in unscaled seconds.
         public static float ShowSeconds { get; set; } = 1f;
 
+        // Stand-in setting: false makes every zone not ready (no fill).
+        public static bool Ready { get; set; } = true;
+
         public static bool isInitialized
         {
             get { return true; }
@@ -34,7 +37,7 @@ namespace UnityEngine.Advertisements
 
         public static bool IsReady(string placementId)
         {
-            return true;
+            return Ready;
         }
 
         // Plays over the next frames; the callback then runs on the main thread inside a frame.

@@ -1,0 +1,120 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class TrackEditorTests
+{
+    static PopupTrackEditor Editor => GameUIManager.instance.popupTrackEditor;
+
+    static string Database => File.ReadAllText(GameScenes.settings["databaseUrl"]);
+
+    static string[] Cards => Object.FindObjectsOfType<StageView>().Select(v => v.titleText.text).ToArray();
+
+    static bool Shows(string name) => GameHarness.Find(name, 0, false) != null;
+
+    static void OpenNew(string id, bool published)
+    {
+        GameHarness.Start();
+        ServicesTests.Login("staff@example.com");
+        StageListView.instance.uiListView.GoToScreen(3);
+        Assert.True(GameHarness.RunUntil(() => GameUIManager.curTrack.index == 9999, 3));
+        GameHarness.Tap("Track Editor");
+        Editor.trackIndex.text = "3";
+        Editor.trackId.text = id;
+        Editor.trackName.text = "Song " + id;
+        Editor.trackUrlAudio.text = "http://127.0.0.1/" + id + ".ogg";
+        Editor.trackUrlMidi.text = "http://127.0.0.1/" + id + ".mid";
+        Editor.trackIsPublished.isOn = published;
+    }
+
+    static void Confirm(string title)
+    {
+        Assert.True(GameHarness.RunUntil(() => (GameHarness.Text("MesBox Title") ?? "").Contains(title), 3), title);
+        GameHarness.Tap("OK");
+    }
+
+    [Fact] // Job 8: only staff open the editor; a built-in track is read-only
+    public void OnlyStaffOpenItAndBuiltInTracksAreReadOnly()
+    {
+        GameHarness.Start();
+        ServicesTests.Login("player@example.com");
+        GameHarness.Tap("Track Editor");
+        Assert.False(Shows("Popup Track Editor"));
+        ServicesTests.Login("staff@example.com");
+        GameHarness.Tap("Track Editor");
+        Assert.Equal("track0", Editor.trackId.text);
+        Assert.False(Editor.trackSave.interactable || Editor.trackDel.interactable || Editor.trackPreview.interactable || Editor.trackName.interactable);
+        GameHarness.Tap("Track Save");
+        Assert.False(Shows("Popup MesBox") || Shows("Toast Text"));
+    }
+
+    [Fact] // Job 8: each field check stops the save with its error toast
+    public void FieldChecksShowTheirErrors()
+    {
+        OpenNew("n1", true);
+        var cases = new (InputField field, string text, string error)[]
+        {
+            (Editor.trackIndex, "", "Index is required!"), (Editor.trackId, "", "Id is required!"), (Editor.trackName, "", "Name is required!"),
+            (Editor.trackUrlAudio, "", "Url Audio is required!"), (Editor.trackUrlAudio, "offline content", "Url Audio is online content required"),
+            (Editor.trackUrlMidi, "", "Url Midi is required!"), (Editor.trackUrlMidi, "offline content", "Url Midi is online content required "),
+        };
+        foreach (var c in cases)
+        {
+            var keep = c.field.text;
+            c.field.text = c.text;
+            GameHarness.Tap("Track Save");
+            Assert.Equal(c.error, GameHarness.Text("Toast Text"));
+            Assert.False(Shows("Popup MesBox"));
+            c.field.text = keep;
+        }
+    }
+
+    [Fact] // Job 8: a confirmed save writes the published track; "reload content list" shows its card
+    public void SavePublishedTrackThenReloadShowsItsCard()
+    {
+        OpenNew("n2", true);
+        GameHarness.Tap("Track Save");
+        Confirm("with status is publish");
+        Confirm("reload content list");
+        Assert.Contains("\"n2\"", Database);
+        Assert.True(GameHarness.RunUntil(() => Cards.Contains("Song n2") && Cards.Contains("get more..."), 3));
+    }
+
+    [Fact] // Job 8: an unpublished track is saved; after a reload staff see its card, a game without staff does not
+    public void UnpublishedTrackIsSeenByStaffOnly()
+    {
+        OpenNew("n3", false);
+        GameHarness.Tap("Track Save");
+        Confirm("with status is hide to test");
+        Assert.True(GameHarness.RunUntil(() => Database.Contains("\"n3\""), 3));
+        GameHarness.Tap("Close Editor");
+        GameHarness.Tap("Reset Data");
+        Confirm("RESET DATA");
+        Assert.True(GameHarness.RunUntil(() => Cards.Contains("Song n3") && Cards.Contains("get more..."), 3));
+        GameHarness.Start(false);
+        Assert.DoesNotContain("Song n3", Cards);
+    }
+
+    [Fact] // Job 8: preview puts the track on the current card without saving; delete removes it only after confirming
+    public void PreviewThenDeleteAfterConfirming()
+    {
+        OpenNew("n4", false);
+        GameHarness.Tap("Track Preview");
+        Assert.Equal("Song n4", GameUIManager.curStageView.titleText.text);
+        Assert.Equal("Now you can go back to preview content!", GameHarness.Text("Toast Text"));
+        Assert.DoesNotContain("n4", Database);
+        GameHarness.Tap("Track Save");
+        Confirm("with status is hide to test");
+        Assert.True(GameHarness.RunUntil(() => Database.Contains("\"n4\"") && !Shows("Popup MesBox"), 3));
+        GameHarness.Tap("Track Delete");
+        Assert.True(GameHarness.RunUntil(() => Shows("Cancel"), 1));
+        GameHarness.Tap("Cancel");
+        GameHarness.Run(0.5f);
+        Assert.Contains("\"n4\"", Database);
+        GameHarness.Tap("Track Delete");
+        Confirm("DELETE CONTENT");
+        Assert.True(GameHarness.RunUntil(() => !Database.Contains("\"n4\"") && !Shows("Popup Track Editor"), 3));
+    }
+}
