@@ -60,12 +60,13 @@ public class ContentTests
         return url;
     }
 
-    // Runs frames at about real time (the download runs on a worker) until the callback answers.
+    // Runs frames at about real time (the download runs on a worker) until the callback answers; the
+    // download time-out is raised, since a name lookup here may take seconds.
     static (object asset, int status) Get(Action<Action<object, int>> call)
     {
         (object, int)? result = null;
         call((asset, status) => result = (asset, status));
-        for (int i = 0; i < 1000 && result == null; i++)
+        for (int i = 0; i < 4000 && result == null; i++)
         {
             Thread.Sleep(5);
             EngineLoop.Frame(GameHarness.FrameTime);
@@ -89,6 +90,7 @@ public class ContentTests
     {
         GameHarness.Start();
         var h = AssetBundlesHelper.instance;
+        h.timeOut = 1000;
         var data = new byte[] { 1, 2, 3 };
         using (var server = new Server(new Dictionary<string, byte[]> { { "/songs", Zip("Songs/Data.bytes", data) } }))
         {
@@ -113,6 +115,7 @@ public class ContentTests
     {
         GameHarness.Start();
         var h = AssetBundlesHelper.instance;
+        h.timeOut = 1000;
         var song = new byte[] { 9, 8, 7 };
         Func<string, string, (object asset, int status)> get = (url, file) => Get(cb => h.StartCoroutine(h.DoGetContent<byte[]>(url, file, cb)));
         using (var server = new Server(new Dictionary<string, byte[]> { { "/song", song } }))

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -19,7 +21,7 @@ public static class GameHarness
     // A new save folder and database file; the settings point the game at them.
     public static string NewFolder()
     {
-        EngineLoop.Reset();
+        Reset();
         Time.timeScale = 1;
         AudioListener.pause = false;
         var folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -43,18 +45,44 @@ public static class GameHarness
         }
         else
         {
-            EngineLoop.Reset();
+            Reset();
         }
         GameScenes.Register();
         SceneManager.LoadScene(GameScenes.Splash);
         Assert.True(RunUntil(() => Find("Stage", 0, false) != null && GameUIManager.curStageView != null, 10), "the stage list did not show");
     }
 
+    // A program's restart: no objects, and none of the game's static state from the last run.
+    static void Reset()
+    {
+        EngineLoop.Reset();
+        GameUIManager.userData = null;
+        GameUIManager.curTrack = null;
+        GameUIManager.curStage = null;
+        GameUIManager.curStageView = null;
+        GameUIManager.newTrackUnlock = 0;
+    }
+
+    static readonly FieldInfo genThread = typeof(MapRegenaration).GetField("genThread", BindingFlags.NonPublic | BindingFlags.Instance);
+
+    // One frame. Frames run faster than real time here, so a song being read on the map's worker
+    // thread is given the real time it would have had before the frame goes on.
+    static void Frame()
+    {
+        var map = MapRegenaration.instance;
+        var thread = map == null ? null : genThread.GetValue(map) as Thread;
+        if (thread != null && thread.IsAlive)
+        {
+            thread.Join(5000);
+        }
+        EngineLoop.Frame(FrameTime);
+    }
+
     public static void Run(float seconds)
     {
         for (float t = 0; t < seconds; t += FrameTime)
         {
-            EngineLoop.Frame(FrameTime);
+            Frame();
         }
     }
 
@@ -66,7 +94,7 @@ public static class GameHarness
             {
                 return true;
             }
-            EngineLoop.Frame(FrameTime);
+            Frame();
         }
         return condition();
     }

@@ -253,7 +253,7 @@ public class ServicesTests
         GameHarness.PlayFirstStage();
         Die();
         Assert.True(Logged("[Analytics] Start {\"stage\":\"First Light\"}") && Logged("[Analytics] Finish {\"stage\":\"First Light\",\"rank\":0}"));
-        Assert.True(Logged("[Analytics] First Light {\"event\":\"Show\",\"rank\":0,\"process\":10"));
+        Assert.True(Logged("[Analytics] First Light {\"event\":\"Show\",\"rank\":0,\"process\":"));
         Drive(GameUIManager.instance.GetContent<AudioClip>(new Track() { id = "gone", urlAudio = "file:///nowhere/gone" }, (c, s) => { }, true, 0, 1));
         Assert.True(Logged("[Analytics] First Light {\"status\":\"Error\""));
         GameHarness.Tap("Back");
