@@ -90,8 +90,9 @@ public static class Program
             switch (words[0])
             {
                 case "tap":
-                    Tap(words.Length > 2 && int.TryParse(words.Last(), out var n) ? string.Join(" ", words.Skip(1).Take(words.Length - 2)) : string.Join(" ", words.Skip(1)),
-                        words.Length > 2 && int.TryParse(words.Last(), out n) ? n : 0);
+                    var n = 0;
+                    var numbered = words.Length > 2 && int.TryParse(words.Last(), out n);
+                    Tap(string.Join(" ", words.Skip(1).Take(words.Length - (numbered ? 2 : 1))), numbered ? n : 0);
                     break;
                 case "type":
                     Type(words.Length > 1 ? words[1] : "", string.Join(" ", words.Skip(2)));

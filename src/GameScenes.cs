@@ -23,7 +23,7 @@ public static class GameScenes
 
     public static Dictionary<string, string> settings = new Dictionary<string, string>();
 
-    static Sprite blank;
+    static readonly Sprite blank = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
     static Transform prefabs;
 
     public static void Register()
@@ -142,7 +142,6 @@ public static class GameScenes
 
     static void BuildSplash()
     {
-        blank = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
         var root = Node("Canvas Splash", null, false);
         var splash = root.AddComponent<UISplash>();
         splash.anim = root.AddComponent<UIAnimation>();
@@ -156,7 +155,6 @@ public static class GameScenes
 
     static void BuildGame()
     {
-        blank = blank ?? Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
         prefabs = Node("Prefabs", null, false).transform;
 
         // Managers and helpers
