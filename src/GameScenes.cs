@@ -164,7 +164,7 @@ public static class GameScenes
         ui.musicAudioSource = ui.gameObject.AddComponent<AudioSource>();
         ui.soundAudioSource = Add<AudioSource>("Sound", ui.transform);
         ui.sounds = new List<AudioClip> { Silence("sfx_achievement_unlocked"), Silence("sfx_highscore"), Silence("sfx_bombexplode") };
-        ui.dataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+        ui.dataFolder = Path.Combine(Path.GetDirectoryName(typeof(GameScenes).Assembly.Location), "Data");
         Add<AssetBundlesHelper>("AssetBundlesHelper", managers);
         Add<ConnectionHelper>("ConnectionHelper", managers).probeUrl = Setting("probeUrl", "http://google.com");
         var firebase = Add<FirebaseHelper>("FirebaseHelper", managers);

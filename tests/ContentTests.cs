@@ -122,6 +122,7 @@ public class ContentTests
         {
             var probe = ConnectionHelper.instance.probeUrl;
             ConnectionHelper.instance.probeUrl = DeadUrl();
+            ConnectionHelper.instance.timeOut = 1000;
             Assert.Equal((int)AssetBundleStatus.NoInternet, get(server.Url + "song", "song.midi").status);
             Assert.Equal(0, server.Hits);
             ConnectionHelper.instance.probeUrl = probe;
