@@ -1,12 +1,13 @@
 // The host example: registers the game's two scenes, loads the splash scene, runs frames at 60 a
 // second paced to real time, and reads lines from standard input to act as the player:
 //   tap NAME [N]   click / flip / press the N-th active object named NAME (a Button, a Toggle, an EventTrigger)
-//   type NAME TEXT put TEXT into the InputField named NAME
+//   type NAME TEXT put TEXT into the InputField named NAME (NAME may be several words: the longest
+//                  leading words that name an active InputField)
 //   wait SECONDS   let the game run
-//   screen         print each active Text with its object's name
+//   screen         print each active Text and InputField with its object's name
 //   quit           stop (so does the end of the input)
 // Settings come from a file of KEY=VALUE lines (first argument, default host/game.settings):
-// persistentDataPath, databaseUrl, probeUrl, staffEmails, facebookEmail. The game's log goes to
+// persistentDataPath, databaseUrl, probeUrl, staffEmails, facebookEmail, characterIndex. The game's log goes to
 // standard error, the screen to standard output.
 using System;
 using System.Collections.Concurrent;
@@ -95,7 +96,12 @@ public static class Program
                     Tap(string.Join(" ", words.Skip(1).Take(words.Length - (numbered ? 2 : 1))), numbered ? n : 0);
                     break;
                 case "type":
-                    Type(words.Length > 1 ? words[1] : "", string.Join(" ", words.Skip(2)));
+                    var k = words.Length - 1;
+                    while (k > 1 && !UnityEngine.Object.FindObjectsOfType<InputField>().Any(f => f.name == string.Join(" ", words, 1, k)))
+                    {
+                        k--;
+                    }
+                    Type(string.Join(" ", words, 1, k), string.Join(" ", words.Skip(1 + k)));
                     break;
                 case "wait":
                     resumeAt = next + (words.Length > 1 ? double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1);
@@ -149,6 +155,10 @@ public static class Program
         foreach (var text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)))
         {
             screen.WriteLine(text.name + ": " + text.text.Replace("\n", " | "));
+        }
+        foreach (var field in UnityEngine.Object.FindObjectsOfType<InputField>().Where(f => f.isActiveAndEnabled))
+        {
+            screen.WriteLine(field.name + ": " + field.text.Replace("\n", " | "));
         }
         screen.Flush();
     }

@@ -380,6 +380,7 @@ public class FacebookHelper : MonoBehaviour
 				FB.LogOut();
 			}
 		}
+		this.isAdmin = false;
 	}
 
 	// Validate admin

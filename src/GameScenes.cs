@@ -3,7 +3,8 @@
  * them from scene files, with blank placeholders for art and sound, and wires the buttons, toggles
  * and events as a scene would. Register() hands both builders to the SceneManager; loading
  * "Splash" starts the game. Settings (databaseUrl, probeUrl, staffEmails) point the content
- * database, the connection probe and the staff list at this machine.
+ * database, the connection probe and the staff list at this machine; characterIndex picks the
+ * player's character, as the scene's inspector value would.
  */
 using System;
 using System.Collections.Generic;
@@ -198,12 +199,19 @@ public static class GameScenes
         var map = Add<MapRegenaration>("Map", content.transform);
         var player = BuildPlayer(content.transform);
         map.player = player;
+        player.characterIndex = int.Parse(Setting("characterIndex", "0"));
+        spectrum.OnRhythm.AddListener(() => player.ScalePlayer(0.8f));
         map.mapPrefabs = BuildRoad();
         map.cornerPrefabs = Add<MapCorner>("Corner", prefabs);
         map.cornerPrefabs.bottom = SpriteNode("Bottom", map.cornerPrefabs.transform).transform;
         map.cornerPrefabs.top = SpriteNode("Top", map.cornerPrefabs.transform).transform;
+        // The corner's two ends join a small road to the turns before and after it.
+        Box(map.cornerPrefabs.bottom.gameObject, "map", "Map Layer", Vector2.one, Vector2.zero);
+        Box(map.cornerPrefabs.top.gameObject, "map", "Map Layer", Vector2.one, Vector2.zero);
         map.jumpPrefab = Add<MapJumpBorder>("Jump Border", prefabs);
         map.jumpPrefab.child = SpriteNode("Border", map.jumpPrefab.transform).transform;
+        // The border stands half a unit before the road after a jump: a landing margin for an early tap.
+        Box(map.jumpPrefab.child.gameObject, "map", "Map Layer", new Vector2(1, 0.5f), new Vector2(0, 0.25f));
         map.trashObjPrefabs = new[] { Trash("Trash 0"), Trash("Trash 1"), Trash("Trash 2") };
         map.defaultCheckpointColor = Color.white;
         map.doneCheckpointColor = Color.yellow;
@@ -252,7 +260,7 @@ public static class GameScenes
 
     static MapChild BuildRoad()
     {
-        var road = Add<MapChild>("Road", prefabs);
+        var road = Add<MapChild>("Road v2", prefabs);
         var t = road.transform;
         Box(road.gameObject, "map", "Default", Vector2.one, new Vector2(0, 0.5f), true);
         GameObject Part(string name, string tag, bool centred)
@@ -389,7 +397,11 @@ public static class GameScenes
         Press("Feedback", t, () => GameHelper.instance.Feedback());
         Press("Facebook Share", t, () => FacebookHelper.instance.Share(ok => UILogView.Log("[Share] " + ok), "https://example.com/game", Application.productName, GameHelper.instance.shareDescription, null));
         Press("Facebook Invite", t, () => FacebookHelper.instance.Invite(ok => UILogView.Log("[Invite] " + ok)));
-        Press("Facebook Logout", t, () => FacebookHelper.instance.Logout());
+        Press("Facebook Logout", t, () =>
+        {
+            FacebookHelper.instance.Logout();
+            FirebaseHelper.SignOut();
+        });
     }
 
     static void BuildGamePlay(Transform canvas, GameUIManager game, MapRegenaration map, PlayerController player)
@@ -450,6 +462,10 @@ public static class GameScenes
         over.listString = new[] { "Great", "Awesome", "Amazing" };
         over.adsSkip = over.gameObject.AddComponent<PresentAdReward>();
         over.adsSkip.zoneId = "video";
+        over.adsSkip.OnFinishedEvent.AddListener(over.ResetDieCount);
+        over.adsSkip.OnSkippedEvent.AddListener(over.ResetDieCount);
+        // A tap on the popup halves the reborn countdown.
+        overAnim.gameObject.AddComponent<Button>().onClick.AddListener(over.RemoveRebornCountdown);
         game.popupGameOver = over;
 
         var boxAnim = Panel("Popup MesBox", canvas, false);

@@ -51,6 +51,15 @@ public class GameUIManager : MonoBehaviour
         AssetBundlesHelper.OnAssetDownloadProgress += OnAssetDownloadProgress;
     }
 
+    // The gameplay HUD shows only with the game content, so a load that rolls back hides it too.
+    void LateUpdate()
+    {
+        if (gamePlayCanvas.activeSelf && !gameContent.activeSelf)
+        {
+            gamePlayCanvas.SetActive(false);
+        }
+    }
+
     void OnDestroy()
     {
         AssetBundlesHelper.OnAssetDownloadProgress -= OnAssetDownloadProgress;
@@ -67,8 +76,11 @@ public class GameUIManager : MonoBehaviour
         {
             File.Delete(Application.persistentDataPath + "/" + saveFileName + ".gd");
         }
-        var saved = StorageHelper.LoadData<UserData>(saveFileName) as UserData;
-        userData = saved ?? new UserData();
+        // The saved file is read at the first load and after erasing; a reload keeps the record in memory.
+        if (erase || userData == null)
+        {
+            userData = StorageHelper.LoadData<UserData>(saveFileName) as UserData ?? new UserData();
+        }
 
         // FirebaseHelper initializes in its Start, which may run after this one.
         yield return null;
@@ -290,6 +302,11 @@ public class GameUIManager : MonoBehaviour
     {
         FacebookHelper.instance.Login(isLoggedIn =>
         {
+            if (isLoggedIn && FacebookHelper.instance.isAdmin)
+            {
+                // Staff see the unpublished tracks: reload the content now the staff check has passed.
+                ResetGameData(false);
+            }
             if (isLoggedIn && FacebookHelper.accessToken != null)
             {
                 StartCoroutine(FirebaseHelper.DoSignInWithFacebook(FacebookHelper.accessToken.TokenString, (user, result) =>

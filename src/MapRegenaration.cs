@@ -610,6 +610,8 @@ public class MapRegenaration : MonoBehaviour
     {
         this.onCoroutine = toggle.isOn;
         this.StopCoroutine("DoUpdateRoad");
+        if (this.onCoroutine && this.gameObject.activeInHierarchy)
+            this.StartCoroutine("DoUpdateRoad");
     }
 
     public MapChild GetStart(float process, out int index)

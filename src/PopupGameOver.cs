@@ -48,6 +48,8 @@ public class PopupGameOver : MonoBehaviour
 
             timerRebornByAds.fillAmount  = 1;
             timerRebornByNone.fillAmount = 1;
+            if (checkRebornRoutine != null)
+                UIManager.instance.StopCoroutine(checkRebornRoutine);
 
             title.text           = GameUIManager.curTrack.name;
             note.text            = string.Empty;

@@ -193,8 +193,16 @@ public class PopupMesBox : MonoBehaviour
             });
         });
 
+        cancelButton.gameObject.SetActive(true);
         cancelButton.onClick.RemoveAllListeners();
         cancelButton.onClick.AddListener(() =>
+        {
+            anim.Hide();
+        });
+
+        closeButton.gameObject.SetActive(true);
+        closeButton.onClick.RemoveAllListeners();
+        closeButton.onClick.AddListener(() =>
         {
             anim.Hide();
         });

@@ -1,8 +1,9 @@
 /*
  * Lets staff edit one song record. Show copies a Track into the input fields and locks them when
  * the index is below 3. ValidateTrack checks the fields and rebuilds tempTrack from them, and
- * Save, Preview and Delete then act on that tempTrack. Save asks for confirmation before writing
- * tempTrack to the online database through FirebaseHelper, and Delete confirms before removing it.
+ * Save, Preview and Delete each validate first and then act on that tempTrack. Save asks for
+ * confirmation before writing tempTrack to the online database through FirebaseHelper, and Delete
+ * confirms before removing it.
  * Preview and a successful save both place tempTrack into the shared GameUIManager current stage
  * and track and redraw the current stage card, so the picker shows the edited song.
  */
@@ -26,9 +27,8 @@ public class PopupTrackEditor : MonoBehaviour
     public Button trackPreview;
 
     /// <summary>
-    /// Set only by a successful ValidateTrack in this class. Save, Preview, UpdateTrack and
-    /// DeleteTrack all read it, so Delete removes the record from the most recent validation, not
-    /// the fields as they are now shown.
+    /// Set only by a successful ValidateTrack in this class. Save, Preview and Delete validate
+    /// first, so UpdateTrack and DeleteTrack act on the fields as they are now shown.
     /// </summary>
     public Track tempTrack;
 
@@ -249,16 +249,19 @@ public class PopupTrackEditor : MonoBehaviour
 
     public void Delete()
     {
-        GameUIManager.MesBox.Show("Delete content", "Are you sure you want to delete this content?", string.Empty, false,
-           () =>
-           {
-               DeleteTrack();
-           }, null);
+        if (ValidateTrack())
+        {
+            GameUIManager.MesBox.Show("Delete content", "Are you sure you want to delete this content?", string.Empty, false,
+               () =>
+               {
+                   DeleteTrack();
+               }, null);
+        }
     }
 
     /// <summary>
-    /// On success the picker list is destroyed and rebuilt through StageListView.ResetView, and the
-    /// popup closes. On failure the popup stays open with the error shown.
+    /// On success the content list is reloaded through ResetGameData(false), so the deleted
+    /// track's card goes, and the popup closes. On failure the popup stays open with the error shown.
     /// </summary>
     void DeleteTrack()
     {
@@ -267,7 +270,7 @@ public class PopupTrackEditor : MonoBehaviour
         {
             if (result == FirebaseStatus.IsCompleted)
             {
-                StageListView.ResetView();
+                GameUIManager.instance.ResetGameData(false);
 
                 GameUIManager.Toast.ShowNotice(status);
                 anim.Hide();

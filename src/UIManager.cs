@@ -1,6 +1,7 @@
 /*
  * Plays the music and the sounds. The built-in songs' MIDI and audio are read from the game's data
- * folder into allMidis and allMusics by name; downloaded ones are added by StageView.
+ * folder into allMidis and allMusics by name; downloaded ones are added by StageView, or read from
+ * the download cache when a song downloaded in an earlier run is first played.
  */
 using System;
 using System.Collections;
@@ -60,6 +61,15 @@ public class UIManager : MonoBehaviour
         while (!isDataLoaded)
         {
             yield return null;
+        }
+        if (!string.IsNullOrEmpty(name) && !allMusics.ContainsKey(name) && AssetBundlesHelper.instance.IsCached(name))
+        {
+            // A song downloaded in an earlier run is read from the download cache, as a play would.
+            yield return AssetBundlesHelper.instance.DoGetContent<AudioClip>(name, name, (content, status) =>
+            {
+                if (content != null)
+                    allMusics[name] = content as AudioClip;
+            });
         }
         AudioClip clip;
         if (string.IsNullOrEmpty(name) || !allMusics.TryGetValue(name, out clip) || clip == null)

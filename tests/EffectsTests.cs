@@ -41,8 +41,8 @@ public class EffectsTests
         return Mathf.Abs(a.r - b.r) + Mathf.Abs(a.g - b.g) + Mathf.Abs(a.b - b.b) + Mathf.Abs(a.a - b.a) < 0.01f;
     }
 
-    // Job 13: during gameplay a playing tone on the music source makes SpectrumHelper fire OnRhythm and emit rhythm
-    // particles; silence does neither, nor does the tone once the Rhythm toggle is off.
+    // Job 13: during gameplay a playing tone on the music source makes SpectrumHelper fire OnRhythm, which squashes the ball,
+    // and emit rhythm particles; silence does neither, nor does the tone once the Rhythm toggle is off.
     [Fact]
     public void SpectrumFiresOnRhythmAndEmitsOnlyForSoundWhileOn()
     {
@@ -51,6 +51,8 @@ public class EffectsTests
         var music = UIManager.instance.musicAudioSource;
         var particles = Find("Rhythm Particles").GetComponent<ParticleSystem>();
         int beats = 0, emitted = 0;
+        var ball = MapRegenaration.instance.player.character.playerMain;
+        var squash = 1f;
         SpectrumHelper.instance.OnRhythm.AddListener(() => beats++);
         Func<double, (int, int)> play = amplitude =>
         {
@@ -58,12 +60,17 @@ public class EffectsTests
             music.Play();
             beats = 0;
             emitted = particles.emittedCount;
-            Run(1);
+            squash = 1;
+            for (var i = 0; i < 60; i++)
+            {
+                Run(FrameTime);
+                squash = Mathf.Min(squash, ball.localScale.y);
+            }
             return (beats, particles.emittedCount - emitted);
         };
         Assert.Equal((0, 0), play(0));
         var (toneBeats, toneEmitted) = play(0.9);
-        Assert.True(toneBeats > 0 && toneEmitted > 0, toneBeats + " " + toneEmitted);
+        Assert.True(toneBeats > 0 && toneEmitted > 0 && squash < 0.9f, toneBeats + " " + toneEmitted + " " + squash);
         Tap("Rhythm");
         Assert.Equal((0, 0), play(0.9));
     }

@@ -79,14 +79,15 @@ public class EngineFlowTests
         Assert.Equal(Vector3.zero, Player.transform.position);
     }
 
-    // Job 4: autoplay completes the stage with the animated character while the camera turns and zooms.
+    // Job 4: autoplay completes the stage with the animated character (the characterIndex setting) while the camera turns and zooms.
     [Fact]
     public void AutoplayCompletesWithTheAnimatedCharacterWhileTheCameraTurnsAndZooms()
     {
-        Start();
+        NewFolder();
+        GameScenes.settings["characterIndex"] = "1";
+        Start(false);
         Random.InitState(1);
         Tap("Autoplay");
-        Player.characterIndex = 1;
         PlayFirstStage();
         var cam = Find("Main Camera").GetComponent<Camera>();
         Tap("Touch Panel");
@@ -97,6 +98,30 @@ public class EngineFlowTests
         Assert.True(sizes.Max() - sizes.Min() >= 0.5f);
         Assert.IsType<TestAnimationCharacter>(Player.character);
         Assert.True(RunUntil(() => Text("Process Text") == "100<size=20>%</size>", 6), Screen());
+    }
+
+    // Job 4: taps at each turn's nearest frame pass the turns, the small roads' corners and the jumps, a jump's tap even a frame
+    // early (the landing margin).
+    [Fact]
+    public void TimelyTapsPassTurnsCornersAndJumpsEvenAFrameEarly()
+    {
+        Start();
+        PlayFirstStage();
+        Tap("Touch Panel");
+        var jumps = 0;
+        Assert.True(RunUntil(() =>
+        {
+            var next = Player.nextAction;
+            var distance = next == null ? 0 : (next.point - Player.transform.position).magnitude;
+            if (Player.isStart && next != null && distance <= Player.speed * (next.isJump ? 1.5f : 0.5f) && distance > (next.isJump ? Player.speed * 0.5f : -1))
+            {
+                jumps += next.isJump ? 1 : 0;
+                Tap("Touch Panel");
+            }
+            return Find("Popup GameOver", 0, false) != null;
+        }, 30));
+        Assert.True(jumps > 0);
+        Assert.True(RunUntil(() => Text("Process Text") == "100<size=20>%</size>", 3), Screen());
     }
 
     // Job 4: pause holds the ball and the music; resume lets both go on.

@@ -59,7 +59,7 @@ public class MidiTests
         Assert.All(steps.Select((s, i) => i % 2 == 0 ? s.mapType == MapType.NORMAL : s.mapType >= MapType.UP), Assert.True);
     }
 
-    // Job 3 (issue 5): a song without notes rolls the card back (time-out path) with ERROR#9 and the game plays on.
+    // Job 3 (issue 5): a song without notes rolls the card back (time-out path) with ERROR#9, the gameplay HUD hidden, and the game plays on.
     [Fact]
     public void SongWithoutNotesRollsBack()
     {
@@ -71,6 +71,7 @@ public class MidiTests
         GameHarness.Tap("Stage");
         Assert.True(GameHarness.RunUntil(() => GameHarness.Text("Status") == "Unable to load game...", 15), GameHarness.Screen());
         Assert.Contains("ERROR#9", GameHarness.Text("Toast Text"));
+        Assert.Null(GameHarness.Find("Pause", 0, false));
         midis["track0"] = song;
         GameHarness.PlayFirstStage();
     }

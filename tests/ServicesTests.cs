@@ -20,7 +20,7 @@ public class ServicesTests
         Application.logMessageReceived += (m, s, t) => { lock (log) log.Add(m); };
     }
 
-    static bool Logged(string start)
+    internal static bool Logged(string start)
     {
         lock (log) return log.Any(l => l.StartsWith(start));
     }
@@ -121,7 +121,7 @@ public class ServicesTests
         Assert.Null(FirebaseAuth.DefaultInstance.CurrentUser);
     }
 
-    [Fact] // Job 9: Facebook init at the start; Sign In: login, staff check, Firebase credential sign-in; share, invite, logout
+    [Fact] // Job 9: Facebook init at the start; Sign In: login, staff check, Firebase credential sign-in; share, invite, logout (staff and Firebase signed out)
     public void FacebookSignInShareInviteLogout()
     {
         FB.LogOut();
@@ -137,7 +137,8 @@ public class ServicesTests
         GameHarness.Run(0.1f);
         Assert.True(Logged("[Share] True") && Logged("[Invite] True"));
         GameHarness.Tap("Facebook Logout");
-        Assert.False(FB.IsLoggedIn);
+        Assert.False(FB.IsLoggedIn || FacebookHelper.instance.isAdmin);
+        Assert.Null(FirebaseAuth.DefaultInstance.CurrentUser);
         Login("player@example.com");
         Assert.False(FacebookHelper.instance.isAdmin);
     }
@@ -181,7 +182,7 @@ public class ServicesTests
         Assert.Equal("Oops...! Video is not ready, try again...", GameHarness.Text("Toast Text"));
     }
 
-    [Fact] // Job 10: the skippable video plays at the game over that brings dieCount to the config's countDieToShowAds
+    [Fact] // Job 10: the skippable video plays at the game over that brings dieCount to the config's countDieToShowAds, and resets it
     public void SkippableVideoAfterConfiguredDeaths()
     {
         Database("{\"config\":{\"countDieToShowAds\":2}}");
@@ -193,6 +194,7 @@ public class ServicesTests
         Die();
         Assert.True(Over.dieCount == 2 && Advertisement.isShowing);
         Assert.True(GameHarness.RunUntil(() => !Advertisement.isShowing && Time.timeScale == 1, 3));
+        Assert.Equal(0, Over.dieCount);
     }
 
     [Fact] // Job 10: a banner container pops its ads in order; a banner made from one attaches, detaches, and detaches when destroyed
@@ -216,7 +218,7 @@ public class ServicesTests
         Assert.DoesNotContain(banner, ValuePotionManager.AttachedBannerViews);
     }
 
-    [Fact] // Job 11: Rate opens the store page, Feedback a mail with device info, Share writes the screenshot behind a loading toast
+    [Fact] // Job 11: Rate opens the store page, Feedback a mail with device info, Share writes the screenshot (at the frame's end) behind a loading toast
     public void RateFeedbackAndShareScreenshot()
     {
         GameHarness.Start();
@@ -226,8 +228,12 @@ public class ServicesTests
         Assert.StartsWith("mailto:feedback@mail.example?cc=support@mail.example&subject=Feedback%20from%20" + Application.productName + "&body=", Application.lastOpenedURL);
         Assert.Contains("Device%20Model", Application.lastOpenedURL);
         GameUIManager.instance.Share();
-        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "screenshot.png")));
-        Assert.Equal("Creating screenshot to share...", GameUIManager.Toast.message.text);
+        var file = Path.Combine(Application.persistentDataPath, "screenshot.png");
+        Assert.False(File.Exists(file));
+        GameHarness.Run(GameHarness.FrameTime);
+        Assert.True(File.Exists(file));
+        Assert.Equal("Creating screenshot to share...", GameHarness.Text("Toast Text"));
+        GameHarness.Run(1.1f);
         Assert.Null(GameHarness.Find("Toast Text", 0, false));
     }
 

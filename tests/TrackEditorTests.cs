@@ -71,6 +71,18 @@ public class TrackEditorTests
         }
     }
 
+    [Fact] // Job 8: "3a" as the index throws in the save's handler; the exception is logged and the game goes on
+    public void BadIndexIsLoggedAndTheGameGoesOn()
+    {
+        OpenNew("n5", true);
+        Editor.trackIndex.text = "3a";
+        GameHarness.Tap("Track Save");
+        Assert.True(ServicesTests.Logged("FormatException"));
+        Editor.trackIndex.text = "3";
+        GameHarness.Tap("Track Save");
+        Confirm("with status is publish");
+    }
+
     [Fact] // Job 8: a confirmed save writes the published track; "reload content list" shows its card
     public void SavePublishedTrackThenReloadShowsItsCard()
     {
@@ -97,7 +109,8 @@ public class TrackEditorTests
         Assert.DoesNotContain("Song n3", Cards);
     }
 
-    [Fact] // Job 8: preview puts the track on the current card without saving; delete removes it only after confirming
+    [Fact] // Job 8: preview puts the track on the current card without saving; staff see the saved track once signed in; delete,
+           // right after opening it, removes it and its card only after confirming
     public void PreviewThenDeleteAfterConfirming()
     {
         OpenNew("n4", false);
@@ -108,6 +121,12 @@ public class TrackEditorTests
         GameHarness.Tap("Track Save");
         Confirm("with status is hide to test");
         Assert.True(GameHarness.RunUntil(() => Database.Contains("\"n4\"") && !Shows("Popup MesBox"), 3));
+        GameHarness.Start(false);
+        ServicesTests.Login("staff@example.com");
+        Assert.True(GameHarness.RunUntil(() => Cards.Contains("Song n4"), 3));
+        StageListView.instance.uiListView.GoToScreen(3);
+        Assert.True(GameHarness.RunUntil(() => GameUIManager.curTrack.id == "n4", 3));
+        GameHarness.Tap("Track Editor");
         GameHarness.Tap("Track Delete");
         Assert.True(GameHarness.RunUntil(() => Shows("Cancel"), 1));
         GameHarness.Tap("Cancel");
@@ -116,5 +135,6 @@ public class TrackEditorTests
         GameHarness.Tap("Track Delete");
         Confirm("DELETE CONTENT");
         Assert.True(GameHarness.RunUntil(() => !Database.Contains("\"n4\"") && !Shows("Popup Track Editor"), 3));
+        Assert.True(GameHarness.RunUntil(() => !Cards.Contains("Song n4") && Cards.Contains("get more..."), 3));
     }
 }

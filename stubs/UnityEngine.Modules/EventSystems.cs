@@ -113,7 +113,7 @@ namespace UnityEngine.EventSystems
             get { return (h, e) => h.OnSubmit(e); }
         }
 
-        // Calls the handler on every active and enabled component of the target that implements T.
+        // Calls the handler on every active and enabled component of the target that implements T; a handler's exception is logged.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
             if (target == null)
@@ -131,7 +131,14 @@ namespace UnityEngine.EventSystems
             }
             foreach (var h in handlers)
             {
-                functor(h, eventData);
+                try
+                {
+                    functor(h, eventData);
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
             return handlers.Count > 0;
         }

@@ -19,10 +19,18 @@ namespace UnityEngine
         // A 1x1 transparent PNG.
         static readonly byte[] blank = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
 
-        // Relative names go under Application.persistentDataPath, like the engine on a phone.
+        // Relative names go under Application.persistentDataPath, like the engine on a phone. The engine writes
+        // the file at the end of the frame; here it is written as the next frame's updates begin.
         public static void CaptureScreenshot(string filename)
         {
-            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, filename), blank);
+            string path = Path.Combine(Application.persistentDataPath, filename);
+            Action write = null;
+            write = () =>
+            {
+                EngineLoop.OnBeforeUpdate -= write;
+                File.WriteAllBytes(path, blank);
+            };
+            EngineLoop.OnBeforeUpdate += write;
         }
     }
 }
