@@ -96,8 +96,9 @@ public static class Program
                     Tap(string.Join(" ", words.Skip(1).Take(words.Length - (numbered ? 2 : 1))), numbered ? n : 0);
                     break;
                 case "type":
+                    var fields = UnityEngine.Object.FindObjectsOfType<InputField>().Where(f => f.isActiveAndEnabled).Select(f => f.name).ToList();
                     var k = words.Length - 1;
-                    while (k > 1 && !UnityEngine.Object.FindObjectsOfType<InputField>().Any(f => f.name == string.Join(" ", words, 1, k)))
+                    while (k > 1 && !fields.Contains(string.Join(" ", words, 1, k)))
                     {
                         k--;
                     }
