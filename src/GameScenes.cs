@@ -401,6 +401,7 @@ public static class GameScenes
         {
             FacebookHelper.instance.Logout();
             FirebaseHelper.SignOut();
+            GameUIManager.instance.ResetGameData(false);
         });
     }
 

@@ -121,16 +121,18 @@ public class ServicesTests
         Assert.Null(FirebaseAuth.DefaultInstance.CurrentUser);
     }
 
-    [Fact] // Job 9: Facebook init at the start; Sign In: login, staff check, Firebase credential sign-in; share, invite, logout (staff and Firebase signed out)
+    [Fact] // Job 9: Facebook init at the start; Sign In: login, staff check (unpublished track listed), Firebase credential sign-in; share, invite, logout (staff and Firebase signed out, unpublished track gone)
     public void FacebookSignInShareInviteLogout()
     {
         FB.LogOut();
         typeof(FB).GetProperty("IsInitialized").SetValue(null, false);
         lock (log) log.Clear();
-        GameHarness.Start();
+        Database("{\"contents_v4\":{\"h\":{\"id\":\"h\",\"index\":3,\"name\":\"Hidden Song\"}}}");
+        GameHarness.Start(false);
         Assert.True(FB.IsInitialized && Logged("[Facebook] ActivateApp"));
         Login("staff@example.com");
         Assert.True(FacebookHelper.instance.isAdmin);
+        Assert.True(GameHarness.RunUntil(() => GameHarness.Screen().Contains("Hidden Song"), 3));
         Assert.True(GameHarness.RunUntil(() => Logged("[SignIn] IsCompleted "), 2));
         GameHarness.Tap("Facebook Share");
         GameHarness.Tap("Facebook Invite");
@@ -139,6 +141,7 @@ public class ServicesTests
         GameHarness.Tap("Facebook Logout");
         Assert.False(FB.IsLoggedIn || FacebookHelper.instance.isAdmin);
         Assert.Null(FirebaseAuth.DefaultInstance.CurrentUser);
+        Assert.True(GameHarness.RunUntil(() => !GameHarness.Screen().Contains("Hidden Song"), 3));
         Login("player@example.com");
         Assert.False(FacebookHelper.instance.isAdmin);
     }

@@ -8,7 +8,15 @@ public class TrackEditorTests
 {
     static PopupTrackEditor Editor => GameUIManager.instance.popupTrackEditor;
 
-    static string Database => File.ReadAllText(GameScenes.settings["databaseUrl"]);
+    // Read so that it never blocks the database stand-in writing the file on its own thread meanwhile.
+    static string Database
+    {
+        get
+        {
+            using (var reader = new StreamReader(new FileStream(GameScenes.settings["databaseUrl"], FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
+        }
+    }
 
     static string[] Cards => Object.FindObjectsOfType<StageView>().Select(v => v.titleText.text).ToArray();
 
