@@ -8,7 +8,8 @@ public class TrackEditorTests
 {
     static PopupTrackEditor Editor => GameUIManager.instance.popupTrackEditor;
 
-    // Read so that it never blocks the database stand-in writing the file on its own thread meanwhile.
+    // Read only once the game has reported its database call done: under Mono a read while the stand-in
+    // writes the file on its own thread can make that write fail with a sharing violation.
     static string Database
     {
         get
@@ -21,6 +22,8 @@ public class TrackEditorTests
     static string[] Cards => Object.FindObjectsOfType<StageView>().Select(v => v.titleText.text).ToArray();
 
     static bool Shows(string name) => GameHarness.Find(name, 0, false) != null;
+
+    static bool Saved() => GameHarness.Text("Toast Text") == "Set game content completed";
 
     static void OpenNew(string id, bool published)
     {
@@ -108,7 +111,8 @@ public class TrackEditorTests
         OpenNew("n3", false);
         GameHarness.Tap("Track Save");
         Confirm("with status is hide to test");
-        Assert.True(GameHarness.RunUntil(() => Database.Contains("\"n3\""), 3));
+        Assert.True(GameHarness.RunUntil(Saved, 3));
+        Assert.Contains("\"n3\"", Database);
         GameHarness.Tap("Close Editor");
         GameHarness.Tap("Reset Data");
         Confirm("RESET DATA");
@@ -128,7 +132,8 @@ public class TrackEditorTests
         Assert.DoesNotContain("n4", Database);
         GameHarness.Tap("Track Save");
         Confirm("with status is hide to test");
-        Assert.True(GameHarness.RunUntil(() => Database.Contains("\"n4\"") && !Shows("Popup MesBox"), 3));
+        Assert.True(GameHarness.RunUntil(() => Saved() && !Shows("Popup MesBox"), 3));
+        Assert.Contains("\"n4\"", Database);
         GameHarness.Start(false);
         ServicesTests.Login("staff@example.com");
         Assert.True(GameHarness.RunUntil(() => Cards.Contains("Song n4"), 3));
@@ -142,7 +147,8 @@ public class TrackEditorTests
         Assert.Contains("\"n4\"", Database);
         GameHarness.Tap("Track Delete");
         Confirm("DELETE CONTENT");
-        Assert.True(GameHarness.RunUntil(() => !Database.Contains("\"n4\"") && !Shows("Popup Track Editor"), 3));
+        Assert.True(GameHarness.RunUntil(() => !Shows("Popup Track Editor"), 3));
+        Assert.DoesNotContain("\"n4\"", Database);
         Assert.True(GameHarness.RunUntil(() => !Cards.Contains("Song n4") && Cards.Contains("get more..."), 3));
     }
 }
