@@ -10,14 +10,7 @@ public class TrackEditorTests
 
     // Read only once the game has reported its database call done: under Mono a read while the stand-in
     // writes the file on its own thread can make that write fail with a sharing violation.
-    static string Database
-    {
-        get
-        {
-            using (var reader = new StreamReader(new FileStream(GameScenes.settings["databaseUrl"], FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                return reader.ReadToEnd();
-        }
-    }
+    static string Database => File.ReadAllText(GameScenes.settings["databaseUrl"]);
 
     static string[] Cards => Object.FindObjectsOfType<StageView>().Select(v => v.titleText.text).ToArray();
 
