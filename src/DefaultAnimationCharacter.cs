@@ -67,6 +67,7 @@ public class DefaultAnimationCharacter : ZenAnimCharacter
 
         isJumping = false;
         newRotate = 0f;
+        currRotate = 0f;
         elapsedTimeRotate = 0f;
 
         Idle();
@@ -102,7 +103,7 @@ public class DefaultAnimationCharacter : ZenAnimCharacter
 
     public override void SetMoveParticleCollisionEnable(bool enable)
     {
-        var col = jumpParticle.collision;
+        var col = moveParticle.collision;
         col.enabled = enable;
     }
 }

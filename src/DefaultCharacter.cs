@@ -128,7 +128,7 @@ public class DefaultCharacter : ZenCharacter
 
     public override void SetMoveParticleCollisionEnable(bool enable)
     {
-        ParticleSystem.CollisionModule collision = jumpParticle.collision;
+        ParticleSystem.CollisionModule collision = moveParticle.collision;
         collision.enabled = enable;
     }
 }

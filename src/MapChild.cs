@@ -191,7 +191,7 @@ public class MapChild : MonoBehaviour
 
     public float GetRotateByType()
     {
-        if(this.normal.activeSelf)
+        if(this.normal.activeSelf || this.small.activeSelf || this.jump.activeSelf || this.start.activeSelf || this.end.activeSelf)
         {
             return this.transform.GetRotation2D();
         }else if(this.leftup.activeSelf || this.upleft.activeSelf)

@@ -57,6 +57,7 @@ public class MapRegenaration : MonoBehaviour
     public static float startFillAmount = 0.9f;
 
     private float elapsedTime;
+    private bool isError;
 
     private void Awake()
     {
@@ -101,7 +102,7 @@ public class MapRegenaration : MonoBehaviour
                 this.isLoading = true;
                 UILogView.Log("Read midi done!!", false);
 
-                StartCoroutine(this.DoRegenarate());
+                StartCoroutine(this.isError ? GameUIManager.curStageView.DoRollBack(9) : this.DoRegenarate());
             }
         }
         if(this.genThread != null)
@@ -185,7 +186,7 @@ public class MapRegenaration : MonoBehaviour
         this.genThread = null;
         this.genThread = new Thread(() =>
         {
-            bool isError = false;
+            isError = false;
             this.midiFile = MidiFile.FromBytes(bytes);
             if (this.midiFile != null)
             {
@@ -214,16 +215,6 @@ public class MapRegenaration : MonoBehaviour
             else
             {
                 isError = true;
-            }
-            if(isError)
-            {
-                if (this.genThread != null)
-                {
-                    this.genThread.Abort();
-                    this.genThread = null;
-                    UILogView.LogError("Map Genarate Time Out", false);
-                }
-                StartCoroutine(GameUIManager.curStageView.DoRollBack(9));
             }
         });
         this.genThread.Start();
@@ -580,7 +571,7 @@ public class MapRegenaration : MonoBehaviour
                 return;
             }
         }
-        int randomTrashType = UnityEngine.Random.Range(1, this.trashObjPrefabs.Length);
+        int randomTrashType = UnityEngine.Random.Range(0, this.trashObjPrefabs.Length);
         TrashChild trash = this.trashObjPrefabs[randomTrashType].Spawn();
         float rotSlope = tf.GetRotateByType();
         trash.transform.SetParent(this.transform, false);

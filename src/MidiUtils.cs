@@ -108,7 +108,7 @@ public class MidiUtils
 			var preStepMap = (stageSteps.Count == 0) ? 0 : Mathf.FloorToInt((float)stageSteps[stageSteps.Count-1].mapType);
 			
 			if (i < stepNotes.Count-1 && usingNotes[stepNotes[i]].Key == specialNoteKey && !isSmall) {
-				isSmall = rnd.Next(0, 99) < 99;
+				isSmall = rnd.Next(0, 100) < 99;
 			}
 			
 			var rngs = new List<MapType> {

@@ -55,13 +55,13 @@ public class ObjectMoveEfx : MonoBehaviour
 		var t = 0f;
 		while (t < animClip.length)
 		{
+			t += Time.deltaTime;
 			// For clips named with Idle, both sprites are hidden and the position is left
 			// unchanged.
 			if (!animClip.name.Contains("Idle"))
 			{
 				star.SetAlpha(1);
 				circle.SetAlpha(1);
-				t += Time.deltaTime;
 				var fraction = (t / animClip.length);
 				// The midpoint control point from + dir bends the path sideways.
 				transform.localPosition = CalculateCubicBezierPoint(fraction, from, from + dir, to);

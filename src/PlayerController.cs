@@ -167,7 +167,7 @@ public class PlayerController : MonoBehaviour
         {
             PlayerActionInTouch();
         }
-        else if (!isStart)
+        else if (!isStart && this.isCanTouch)
         {
             StartCoroutine(StartGameAfterMusic());
         }
@@ -429,6 +429,8 @@ public class PlayerController : MonoBehaviour
 
         UIManager.MusicFadeOut(0.05f);
 
+        CheckPerfect();
+
         process = Mathf.Clamp((elapsedTime * 100 / totalTime), 0, 100);
         if (!isCompleted && process >= 100)
         {
@@ -451,8 +453,6 @@ public class PlayerController : MonoBehaviour
         }
 
         var starCount = GameUIManager.GetStarByProcess(process);
-
-        CheckPerfect();
 
         GameUIManager.Toast.ShowLoading(string.Empty, 5);
 
@@ -552,6 +552,7 @@ public class PlayerController : MonoBehaviour
         currTrails.Clear();
         checkRaycastCount = 0;
 
+        this.totalTime = (float)MapRegenaration.instance.midiFile.Duration;
         CheckPerfect();
 
         if (mapId == 0)
@@ -576,8 +577,6 @@ public class PlayerController : MonoBehaviour
 
         this.perfectMissCount = this.perfectMissSaving;
         this.score = this.scoreSaving;
-
-        this.totalTime = (float)MapRegenaration.instance.midiFile.Duration;
     }
 
     private void MovementUpdate()

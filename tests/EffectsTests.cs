@@ -99,6 +99,19 @@ public class EffectsTests
         Assert.True(blended);
     }
 
+    // Job 4: a star's move effect on a clip named with Idle waits that clip out, then lands, calls back and goes back to the pool.
+    [Fact]
+    public void MoveEffectOnAnIdleClipLandsAndCallsBack()
+    {
+        Start();
+        var efx = MapRegenaration.instance.player.objMoveEfxPrefab.Spawn();
+        efx.zoomClips = new[] { new AnimationClip() { name = "Idle", length = 0.5f } };
+        var done = false;
+        efx.Run(ObjectMoveType.STAR, Vector3.zero, Vector3.right, 0, 0, Vector3.up, () => done = true);
+        Assert.True(RunUntil(() => done && !efx.gameObject.activeSelf, 5));
+        Assert.Equal(Vector3.right, efx.transform.localPosition);
+    }
+
     class Probe : EventTrigger
     {
         public List<string> log = new List<string>();

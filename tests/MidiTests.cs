@@ -59,11 +59,13 @@ public class MidiTests
         Assert.All(steps.Select((s, i) => i % 2 == 0 ? s.mapType == MapType.NORMAL : s.mapType >= MapType.UP), Assert.True);
     }
 
-    // Job 3 (issue 5): a song without notes rolls the card back (time-out path) with ERROR#9, the gameplay HUD hidden, and the game plays on.
+    // Job 3 (issue 5): a song without notes rolls the card back with ERROR#9 as soon as it is read, not at the time-out, the
+    // gameplay HUD hidden, and the game plays on.
     [Fact]
     public void SongWithoutNotesRollsBack()
     {
         GameHarness.Start();
+        AssetBundlesHelper.instance.timeOut = 1000;
         var midis = UIManager.instance.allMidis;
         Assert.True(GameHarness.RunUntil(() => midis.ContainsKey("track0"), 5));
         var song = midis["track0"];
