@@ -50,7 +50,7 @@ public class AssetBundlesHelper : MonoBehaviour {
             {
                 using (WWW www = new WWW(bundleURL))
                 {
-                    while (!www.isDone || www.progress < 1)
+                    while (!www.isDone)
                     {
                         if (lastProcess == www.progress)
                             elapsedTime += Time.deltaTime;
@@ -126,7 +126,7 @@ public class AssetBundlesHelper : MonoBehaviour {
         if (File.Exists(path))
         {
             UILogView.Log("[DoLoadContent] " + urlSubstring + "\nFileName: " + fileName + "\nFileType" + typeof(T));
-            WWW localWWW = new WWW("file://" + path);
+            using WWW localWWW = new WWW("file://" + path);
             while (!localWWW.isDone)
             {
                 yield return null;

@@ -77,7 +77,7 @@ public class ConnectionHelper : MonoBehaviour
 	public IEnumerator DoConnected(System.Action<bool> result)
 	{
 		// Creates a new WWW object
-		WWW www = new WWW(probeUrl);
+		using WWW www = new WWW(probeUrl);
 		Debug.LogWarning("Checking network...");
 
 		// Set flag

@@ -62,6 +62,10 @@ public class FacebookHelper : MonoBehaviour
 		{
 			FB.Init(OnInitComplete, OnHideUnity, null);
 		}
+		else
+		{
+			OnInitComplete();
+		}
 	}
 
 	// On Init done
@@ -112,6 +116,10 @@ public class FacebookHelper : MonoBehaviour
 				if (result)
 				{
 					Login(onLoginDone);
+				}
+				else
+				{
+					onLoginDone(false);
 				}
 			});
 

@@ -203,6 +203,10 @@ public class TrackBase
         urlAudio = track.urlAudio;
         urlMidi = track.urlMidi;
         isPublished = track.isPublished;
+        speed = track.speed;
+
+        smoothCam = track.smoothCam;
+        zoomCam = track.zoomCam;
 
         updateTime = track.updateTime;
     }
@@ -543,7 +547,7 @@ public class FirebaseHelper : MonoBehaviour
     {
         FirebaseUser result = null;
         yield return DoCreateWithEmail(email, password, (_user, _status) => { result = _user; });
-        if (result != null)
+        if (result == null)
         {
             yield return DoSignInWithEmail(email, password, (_user, _status) => { result = _user; });
         }

@@ -57,6 +57,16 @@ public class GameHelper : MonoBehaviour
 			gameName = Application.productName;
 		}
 
+		#if UNITY_IOS
+		// Rate URL
+		this.urlRate = string.Format(iOSRatingURI, iOSAppId);
+
+		// Hide
+		foreach(GameObject g in iOSHideList)
+		{
+			g.SetActive(false);
+		}
+		#else
 		// Rate URL
 		this.urlRate = string.Format(androidRatingURI, androidAppId);
 
@@ -65,6 +75,7 @@ public class GameHelper : MonoBehaviour
 		{
 			g.SetActive(false);
 		}
+		#endif
 
 		// Version 
 		clientVersionText.text = "version: " + Application.version + " (build: " + buildVersion + ")";

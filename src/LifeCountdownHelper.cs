@@ -99,6 +99,7 @@ public class LifeCountdownHelper : MonoBehaviour
             {
                 yield return new WaitForSeconds(1f);
                 UpdateLifeText();
+                continue;
             }
             if (GameUIManager.userData.infinityLifeCountDown > 0)
             {

@@ -106,6 +106,7 @@ public class PopupMesBox : MonoBehaviour
 
     public void ShowNewVersion(string appId)
     {
+        cancelAction = null;
         title.text = "<size=" + titleSize + ">" + "We're sorry...!".ToUpper() + "</size>" 
                                                 + "\n\nSupport for this version of the game will end soon.\n\nPlease download the latest one for the best experience.";
 

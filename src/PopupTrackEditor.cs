@@ -146,11 +146,17 @@ public class PopupTrackEditor : MonoBehaviour
             return false;
         }
 
-        // int.Parse throws a FormatException on non-numeric index text such as "3a", because the
-        // checks above only test for empty text. updateTime is the local clock as a string.
+        int index;
+        if (!int.TryParse(trackIndex.text, out index))
+        {
+            GameUIManager.Toast.ShowError("Index must be a number!");
+            return false;
+        }
+
+        // updateTime is the local clock as a string.
         tempTrack = new Track()
         {
-            index = int.Parse(trackIndex.text),
+            index = index,
             id = trackId.text,
             name = trackName.text,
             urlAudio = trackUrlAudio.text,

@@ -18,11 +18,14 @@ public class StorageHelper
 			// Check exists
 			if (File.Exists(fileNamePath))
 			{
+				// Serialize first, so a failure leaves the saved file as it was
+				MemoryStream buffer = new MemoryStream();
+				bf.Serialize(buffer, (T)data);
+
 				// Write data
 				using (FileStream file = File.Open(fileNamePath, FileMode.Truncate))
 				{
-					// Serialize
-					bf.Serialize(file, (T)data);
+					buffer.WriteTo(file);
 
 					// Close
 					file.Close ();

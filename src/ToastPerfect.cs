@@ -12,6 +12,7 @@ public class ToastPerfect : MonoBehaviour
     public static ToastPerfect instance { get; set; }
 
     public float timeAutoHide = 3;
+    private float defaultAutoHide;
     public float timeToIn = 0.5f;
     public float timeToOut = 0.2f;
 
@@ -29,6 +30,7 @@ public class ToastPerfect : MonoBehaviour
     void Awake()
     {
         rectTransform = GetComponent<RectTransform>();
+        defaultAutoHide = timeAutoHide;
         rootCanvasTransform = GameUIManager.instance.gamePlayCanvas.GetComponent<RectTransform>();
     }
 
@@ -73,7 +75,7 @@ public class ToastPerfect : MonoBehaviour
     void Show(string value, float autoHide, bool hasPrevious)
     {
         message.text = value;
-        timeAutoHide = autoHide != 0 ? autoHide : timeAutoHide;
+        timeAutoHide = autoHide != 0 ? autoHide : defaultAutoHide;
         transform.SetParent(GameUIManager.instance.gamePlayCanvas.transform.GetChild(0), false);
         ShowAnimation(hasPrevious);
     }

@@ -136,7 +136,12 @@ public class ContentTests
         }
     }
 
-    // Job 15: the game's record survives a save, an overwrite and a load; a missing or broken file gives null.
+    class Unsaved
+    {
+    }
+
+    // Job 15: the game's record survives a save, an overwrite, a failed overwrite (data that can't be serialized) and a load;
+    // a missing or broken file gives null.
     [Fact]
     public void SavedDataRoundTrip()
     {
@@ -147,6 +152,7 @@ public class ContentTests
         StorageHelper.SaveData<UserData>("userdata", data);
         data.currentLife = 5;
         StorageHelper.SaveData<UserData>("userdata", data);
+        StorageHelper.SaveData<object>("userdata", new Unsaved());
         var back = (UserData)StorageHelper.LoadData<UserData>("userdata");
         Assert.Equal(new object[] { 5, "a@b.c", "track0", 2, 42, 8f, 15 }, new object[] { back.currentLife, back.email,
             back.stages[0].id, back.stages[0].rank, back.stages[0].bestScore, back.tracks[0].zoomCam[0], back.gameConfig.lifeMax });

@@ -62,14 +62,14 @@ public class ServicesTests
         File.WriteAllText(GameScenes.settings["databaseUrl"], json);
     }
 
-    [Fact] // Issue 4: the database calls write, read and remove a track; the config is read at the start
+    [Fact] // Issue 4: the database calls write (with its speed and camera), read and remove a track; the config is read at the start
     public void DatabaseCallsSetGetAndRemoveContent()
     {
         Database("{\"config\":{\"lifeMax\":7}}");
         GameHarness.Start(false);
         Assert.Equal(FirebaseStatus.Initialized, FirebaseHelper.status);
         Assert.Equal(7, GameUIManager.GetMaxLife());
-        var track = new Track() { index = 5, id = "t5", name = "Five", urlAudio = "http://127.0.0.1/a", urlMidi = "http://127.0.0.1/m" };
+        var track = new Track() { index = 5, id = "t5", name = "Five", urlAudio = "http://127.0.0.1/a", urlMidi = "http://127.0.0.1/m", speed = 0.2f, smoothCam = 3 };
         var statuses = new List<FirebaseStatus>();
         List<Track> read = null, after = null;
         Drive(FirebaseHelper.SetGameContent(track, (s, m) => statuses.Add(s)));
@@ -77,7 +77,8 @@ public class ServicesTests
         Drive(FirebaseHelper.RemoveGameContent(track, (s, m) => statuses.Add(s)));
         Drive(FirebaseHelper.GetGameContents((t, s) => { after = t; statuses.Add(s); }, FirebaseHelper.instance.gameContent));
         Assert.Equal(new[] { FirebaseStatus.IsCompleted, FirebaseStatus.IsCompleted, FirebaseStatus.IsCanceled }, statuses.ToArray());
-        Assert.Equal("Five", read.Single(t => t.id == "t5").name);
+        var five = read.Single(t => t.id == "t5");
+        Assert.Equal(("Five", 0.2f, 3), (five.name, five.speed, five.smoothCam));
         Assert.Null(after);
     }
 
@@ -100,7 +101,7 @@ public class ServicesTests
         }
     }
 
-    [Fact] // Job 9: email create + sign-in, an existing email, a wrong password, a bad Facebook token, sign-out
+    [Fact] // Job 9: email create + sign-in, an existing email signs in, a wrong password, a bad Facebook token, sign-out
     public void EmailSignInAndItsErrors()
     {
         GameHarness.Start();
@@ -113,7 +114,7 @@ public class ServicesTests
         Drive(FirebaseHelper.DoSignInWithEmail(email, "secret1", (u, s) => right = u));
         Drive(FirebaseHelper.DoSignInWithFacebook("expired", (u, s) => statuses.Add(s)));
         Assert.NotNull(user);
-        Assert.Null(again);
+        Assert.Equal(user.UserId, again.UserId);
         Assert.Null(wrong);
         Assert.Equal(user.UserId, right.UserId);
         Assert.Equal(new[] { FirebaseStatus.IsFaulted, FirebaseStatus.IsFaulted }, statuses.ToArray());

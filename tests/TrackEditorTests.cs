@@ -75,13 +75,14 @@ public class TrackEditorTests
         }
     }
 
-    [Fact] // Job 8: "3a" as the index throws in the save's handler; the exception is logged and the game goes on
-    public void BadIndexIsLoggedAndTheGameGoesOn()
+    [Fact] // Job 8: "3a" as the index stops the save with its error toast; a number then saves
+    public void BadIndexStopsTheSaveWithItsError()
     {
         OpenNew("n5", true);
         Editor.trackIndex.text = "3a";
         GameHarness.Tap("Track Save");
-        Assert.True(ServicesTests.Logged("FormatException"));
+        Assert.Equal("Index must be a number!", GameHarness.Text("Toast Text"));
+        Assert.False(Shows("Popup MesBox"));
         Editor.trackIndex.text = "3";
         GameHarness.Tap("Track Save");
         Confirm("with status is publish");
