@@ -57,25 +57,20 @@ public class GameHelper : MonoBehaviour
 			gameName = Application.productName;
 		}
 
+		// Rate URL
 		#if UNITY_IOS
-		// Rate URL
 		this.urlRate = string.Format(iOSRatingURI, iOSAppId);
-
-		// Hide
-		foreach(GameObject g in iOSHideList)
-		{
-			g.SetActive(false);
-		}
+		List<GameObject> hideList = iOSHideList;
 		#else
-		// Rate URL
 		this.urlRate = string.Format(androidRatingURI, androidAppId);
+		List<GameObject> hideList = androidHideList;
+		#endif
 
 		// Hide
-		foreach(GameObject g in androidHideList)
+		foreach(GameObject g in hideList)
 		{
 			g.SetActive(false);
 		}
-		#endif
 
 		// Version 
 		clientVersionText.text = "version: " + Application.version + " (build: " + buildVersion + ")";
