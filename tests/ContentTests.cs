@@ -45,6 +45,8 @@ public class ContentTests
         {
             if (http.IsListening)
             {
+                // Under Mono, Close alone leaves IsListening true, and the serving loop would spin on.
+                http.Stop();
                 http.Close();
             }
         }
