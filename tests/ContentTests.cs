@@ -86,7 +86,7 @@ public class ContentTests
         return File.ReadAllBytes(dir + ".zip");
     }
 
-    // Job 14: a bundle is downloaded and cached by version, its asset read back offline; missing asset, 404 and unknown host.
+    // A bundle is downloaded and cached by version, its asset read back offline; missing asset, 404 and unknown host.
     [Fact]
     public void BundleIsCachedAndReadOffline()
     {
@@ -111,7 +111,7 @@ public class ContentTests
         }
     }
 
-    // Job 14: DoGetContent caches a download and reads it offline; no connection, 404 and unknown host fail without caching.
+    // DoGetContent caches a download and reads it offline; no connection, 404 and unknown host fail without caching.
     [Fact]
     public void ContentIsCachedAndReadOffline()
     {
@@ -142,7 +142,7 @@ public class ContentTests
     {
     }
 
-    // Job 15: the game's record survives a save, an overwrite, a failed overwrite (data that can't be serialized) and a load;
+    // The game's record survives a save, an overwrite, a failed overwrite (data that can't be serialized) and a load;
     // a missing or broken file gives null.
     [Fact]
     public void SavedDataRoundTrip()

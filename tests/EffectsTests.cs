@@ -41,7 +41,7 @@ public class EffectsTests
         return Mathf.Abs(a.r - b.r) + Mathf.Abs(a.g - b.g) + Mathf.Abs(a.b - b.b) + Mathf.Abs(a.a - b.a) < 0.01f;
     }
 
-    // Job 13: during gameplay a playing tone on the music source makes SpectrumHelper fire OnRhythm, which squashes the ball,
+    // During gameplay a playing tone on the music source makes SpectrumHelper fire OnRhythm, which squashes the ball,
     // and emit rhythm particles; silence does neither, nor does the tone once the Rhythm toggle is off.
     [Fact]
     public void SpectrumFiresOnRhythmAndEmitsOnlyForSoundWhileOn()
@@ -75,7 +75,7 @@ public class EffectsTests
         Assert.Equal((0, 0), play(0.9));
     }
 
-    // Job 13: BGColorHelper tweens the background and the light, together, to each next colour in turn, blending on the way.
+    // BGColorHelper tweens the background and the light, together, to each next colour in turn, blending on the way.
     [Fact]
     public void BackgroundAndLightCycleThroughTheirColours()
     {
@@ -99,7 +99,7 @@ public class EffectsTests
         Assert.True(blended);
     }
 
-    // Job 4: a star's move effect on a clip named with Idle waits that clip out, then lands, calls back and goes back to the pool.
+    // A star's move effect on a clip named with Idle waits that clip out, then lands, calls back and goes back to the pool.
     [Fact]
     public void MoveEffectOnAnIdleClipLandsAndCallsBack()
     {
@@ -127,7 +127,7 @@ public class EffectsTests
         Run(FrameTime);
     }
 
-    // Job 17: the VR cursor follows the mouse; entering, clicking and leaving a UI object's trigger collider reach its
+    // The VR cursor follows the mouse; entering, clicking and leaving a UI object's trigger collider reach its
     // pointer handlers and click its Button; a click on nothing clicks nothing.
     [Fact]
     public void VRCursorFollowsTheMouseAndClicksTheUIItTouches()

@@ -17,7 +17,7 @@ public class EngineFlowTests
         return seen;
     }
 
-    // Job 1, issue 3 (coroutine): UISplash fills its bar over frames, never backwards, to 100, then the splash hides in the game scene.
+    // UISplash fills its bar over frames, never backwards, to 100, then the splash hides in the game scene.
     [Fact]
     public void SplashFillsItsBarToFullThenHides()
     {
@@ -34,7 +34,7 @@ public class EngineFlowTests
         Assert.NotNull(GameUIManager.instance);
     }
 
-    // Issue 3 (coroutine): StageView's loading bar fills over frames and empties at gameplay; each road clone keeps its own action point.
+    // StageView's loading bar fills over frames and empties at gameplay; each road clone keeps its own action point.
     [Fact]
     public void StageLoadFillsTheCardBarAndQueuesDistinctActionPoints()
     {
@@ -51,7 +51,7 @@ public class EngineFlowTests
         Assert.All(actions, a => Assert.True(a.mapType >= MapType.UP));
     }
 
-    // Job 4, issue 3 (tween): with no taps the ball lives on the road up to the first turn and dies past it; Die's delayed call
+    // With no taps the ball lives on the road up to the first turn and dies past it; Die's delayed call
     // shows the game-over popup 3 s later with restart and back; restart puts the ball back at the start. Both character kinds.
     [Theory, InlineData(0), InlineData(1)]
     public void BallDiesPastTheFirstTurnAndRestarts(int character)
@@ -79,7 +79,7 @@ public class EngineFlowTests
         Assert.Equal(Vector3.zero, Player.transform.position);
     }
 
-    // Job 4: autoplay completes the stage with the animated character (the characterIndex setting) while the camera turns and zooms.
+    // Autoplay completes the stage with the animated character (the characterIndex setting) while the camera turns and zooms.
     [Fact]
     public void AutoplayCompletesWithTheAnimatedCharacterWhileTheCameraTurnsAndZooms()
     {
@@ -100,7 +100,7 @@ public class EngineFlowTests
         Assert.True(RunUntil(() => Text("Process Text") == "100<size=20>%</size>", 6), Screen());
     }
 
-    // Job 4: taps at each turn's nearest frame pass the turns, the small roads' corners and the jumps, a jump's tap even a frame
+    // Taps at each turn's nearest frame pass the turns, the small roads' corners and the jumps, a jump's tap even a frame
     // early (the landing margin).
     [Fact]
     public void TimelyTapsPassTurnsCornersAndJumpsEvenAFrameEarly()
@@ -124,7 +124,7 @@ public class EngineFlowTests
         Assert.True(RunUntil(() => Text("Process Text") == "100<size=20>%</size>", 3), Screen());
     }
 
-    // Job 4: pause holds the ball and the music; resume lets both go on.
+    // Pause holds the ball and the music; resume lets both go on.
     [Fact]
     public void PauseHoldsTheBallAndTheMusicUntilResume()
     {
@@ -148,7 +148,7 @@ public class EngineFlowTests
         Assert.NotEqual(at, Player.transform.position);
     }
 
-    // Issue 3 (tween): PopupMesBox's OK first hides the box and runs its action only when the hide tween ends.
+    // PopupMesBox's OK first hides the box and runs its action only when the hide tween ends.
     [Fact]
     public void MessageBoxRunsItsActionAfterHiding()
     {

@@ -29,7 +29,7 @@ public class MidiTests
         return b.ToArray();
     }
 
-    // Job 16: keys, times over the tempo change, note-offs, meta texts and duration; non-MIDI bytes give null.
+    // Keys, times over the tempo change, note-offs, meta texts and duration; non-MIDI bytes give null.
     [Fact]
     public void ReadsTwoTrackFile()
     {
@@ -48,7 +48,7 @@ public class MidiTests
         Assert.Null(MidiFile.FromBytes(bytes.Take(bytes.Length - 5).ToArray()));
     }
 
-    // Job 16: one step per kept note time (grouped, too-close dropped), an end 2 s after the last, START dropped, no trailing NORMAL.
+    // One step per kept note time (grouped, too-close dropped), an end 2 s after the last, START dropped, no trailing NORMAL.
     [Fact]
     public void StepsFollowTheNotes()
     {
@@ -59,7 +59,7 @@ public class MidiTests
         Assert.All(steps.Select((s, i) => i % 2 == 0 ? s.mapType == MapType.NORMAL : s.mapType >= MapType.UP), Assert.True);
     }
 
-    // Job 3 (issue 5): a song without notes rolls the card back with ERROR#9 as soon as it is read, not at the time-out, the
+    // A song without notes rolls the card back with ERROR#9 as soon as it is read, not at the time-out, the
     // gameplay HUD hidden, and the game plays on.
     [Fact]
     public void SongWithoutNotesRollsBack()

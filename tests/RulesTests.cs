@@ -5,7 +5,7 @@ using Xunit;
 
 public class RulesTests
 {
-    [Fact] // Jobs 2-5: scoring, stars, save points, unlocking and asset names follow the config
+    [Fact] // Scoring, stars, save points, unlocking and asset names follow the config
     public void RulesReadTheGameConfig()
     {
         GameUIManager.userData = new UserData();
@@ -32,7 +32,7 @@ public class RulesTests
         Assert.Equal("x.midi", GameUIManager.GetAssetName<byte[]>(track));
     }
 
-    [Fact] // Job 5: the saved record keeps the best of each result
+    [Fact] // The saved record keeps the best of each result
     public void SaveUserDataKeepsTheBest()
     {
         GameHarness.Start();

@@ -62,7 +62,7 @@ public class ServicesTests
         File.WriteAllText(GameScenes.settings["databaseUrl"], json);
     }
 
-    [Fact] // Issue 4: the database calls write (with its speed and camera), read and remove a track; the config is read at the start
+    [Fact] // The database calls write (with its speed and camera), read and remove a track; the config is read at the start
     public void DatabaseCallsSetGetAndRemoveContent()
     {
         Database("{\"config\":{\"lifeMax\":7}}");
@@ -82,7 +82,7 @@ public class ServicesTests
         Assert.Null(after);
     }
 
-    [Fact] // Issue 4: a database answer slower than timeOut ends the call with TimeOut
+    [Fact] // A database answer slower than timeOut ends the call with TimeOut
     public void DatabaseCallTimesOut()
     {
         GameHarness.Start();
@@ -101,7 +101,7 @@ public class ServicesTests
         }
     }
 
-    [Fact] // Job 9: email create + sign-in, an existing email signs in, a wrong password, a bad Facebook token, sign-out
+    [Fact] // Email create + sign-in, an existing email signs in, a wrong password, a bad Facebook token, sign-out
     public void EmailSignInAndItsErrors()
     {
         GameHarness.Start();
@@ -122,7 +122,7 @@ public class ServicesTests
         Assert.Null(FirebaseAuth.DefaultInstance.CurrentUser);
     }
 
-    [Fact] // Job 9: Facebook init at the start; Sign In: login, staff check (unpublished track listed), Firebase credential sign-in; share, invite, logout (staff and Firebase signed out, unpublished track gone)
+    [Fact] // Facebook init at the start; Sign In: login, staff check (unpublished track listed), Firebase credential sign-in; share, invite, logout (staff and Firebase signed out, unpublished track gone)
     public void FacebookSignInShareInviteLogout()
     {
         FB.LogOut();
@@ -147,7 +147,7 @@ public class ServicesTests
         Assert.False(FacebookHelper.instance.isAdmin);
     }
 
-    [Fact] // Job 10: a rewarded video pauses time and audio while it shows; its finished event gives the lives
+    [Fact] // A rewarded video pauses time and audio while it shows; its finished event gives the lives
     public void RewardedVideoPausesTheGameThenRewards()
     {
         GameHarness.Start();
@@ -163,7 +163,7 @@ public class ServicesTests
         Assert.Null(GameHarness.Find("Toast Text", 0, false));
     }
 
-    [Fact] // Job 10: no ad ready: the failed event, no reward, time and audio resumed, a retry notice
+    [Fact] // No ad ready: the failed event, no reward, time and audio resumed, a retry notice
     public void NotReadyVideoFails()
     {
         GameHarness.Start();
@@ -186,7 +186,7 @@ public class ServicesTests
         Assert.Equal("Oops...! Video is not ready, try again...", GameHarness.Text("Toast Text"));
     }
 
-    [Fact] // Job 10: the skippable video plays at the game over that brings dieCount to the config's countDieToShowAds, and resets it
+    [Fact] // The skippable video plays at the game over that brings dieCount to the config's countDieToShowAds, and resets it
     public void SkippableVideoAfterConfiguredDeaths()
     {
         Database("{\"config\":{\"countDieToShowAds\":2}}");
@@ -201,7 +201,7 @@ public class ServicesTests
         Assert.Equal(0, Over.dieCount);
     }
 
-    [Fact] // Job 10: a banner container pops its ads in order; a banner made from one attaches, detaches, and detaches when destroyed
+    [Fact] // A banner container pops its ads in order; a banner made from one attaches, detaches, and detaches when destroyed
     public void ValuePotionBanners()
     {
         GameHarness.NewFolder();
@@ -222,7 +222,7 @@ public class ServicesTests
         Assert.DoesNotContain(banner, ValuePotionManager.AttachedBannerViews);
     }
 
-    [Fact] // Job 11: Rate opens the store page, Feedback a mail with device info, Share writes the screenshot (at the frame's end) behind a loading toast
+    [Fact] // Rate opens the store page, Feedback a mail with device info, Share writes the screenshot (at the frame's end) behind a loading toast
     public void RateFeedbackAndShareScreenshot()
     {
         GameHarness.Start();
@@ -241,7 +241,7 @@ public class ServicesTests
         Assert.Null(GameHarness.Find("Toast Text", 0, false));
     }
 
-    [Fact] // Job 12: AppsFlyer, Tapstream and AppLovin start with the game
+    [Fact] // AppsFlyer, Tapstream and AppLovin start with the game
     public void AttributionStartsWithTheGame()
     {
         lock (log) log.Clear();
@@ -252,7 +252,7 @@ public class ServicesTests
         }
     }
 
-    [Fact] // Job 12: unlock-ad, start, finish, game over, click and content-load events reach Analytics
+    [Fact] // Unlock-ad, start, finish, game over, click and content-load events reach Analytics
     public void GameEventsReachAnalytics()
     {
         GameHarness.Start();

@@ -39,7 +39,7 @@ public class TrackEditorTests
         GameHarness.Tap("OK");
     }
 
-    [Fact] // Job 8: only staff open the editor; a built-in track is read-only
+    [Fact] // Only staff open the editor; a built-in track is read-only
     public void OnlyStaffOpenItAndBuiltInTracksAreReadOnly()
     {
         GameHarness.Start();
@@ -54,7 +54,7 @@ public class TrackEditorTests
         Assert.False(Shows("Popup MesBox") || Shows("Toast Text"));
     }
 
-    [Fact] // Job 8: each field check stops the save with its error toast
+    [Fact] // Each field check stops the save with its error toast
     public void FieldChecksShowTheirErrors()
     {
         OpenNew("n1", true);
@@ -75,7 +75,7 @@ public class TrackEditorTests
         }
     }
 
-    [Fact] // Job 8: "3a" as the index stops the save with its error toast; a number then saves
+    [Fact] // "3a" as the index stops the save with its error toast; a number then saves
     public void BadIndexStopsTheSaveWithItsError()
     {
         OpenNew("n5", true);
@@ -88,7 +88,7 @@ public class TrackEditorTests
         Confirm("with status is publish");
     }
 
-    [Fact] // Job 8: a confirmed save writes the published track; "reload content list" shows its card
+    [Fact] // A confirmed save writes the published track; "reload content list" shows its card
     public void SavePublishedTrackThenReloadShowsItsCard()
     {
         OpenNew("n2", true);
@@ -99,7 +99,7 @@ public class TrackEditorTests
         Assert.True(GameHarness.RunUntil(() => Cards.Contains("Song n2") && Cards.Contains("get more..."), 3));
     }
 
-    [Fact] // Job 8: an unpublished track is saved; after a reload staff see its card, a game without staff does not
+    [Fact] // An unpublished track is saved; after a reload staff see its card, a game without staff does not
     public void UnpublishedTrackIsSeenByStaffOnly()
     {
         OpenNew("n3", false);
@@ -115,7 +115,7 @@ public class TrackEditorTests
         Assert.DoesNotContain("Song n3", Cards);
     }
 
-    [Fact] // Job 8: preview puts the track on the current card without saving; staff see the saved track once signed in; delete,
+    [Fact] // Preview puts the track on the current card without saving; staff see the saved track once signed in; delete,
            // right after opening it, removes it and its card only after confirming
     public void PreviewThenDeleteAfterConfirming()
     {
