@@ -15,25 +15,25 @@ public class LifeCountdownHelper : MonoBehaviour
     {
         try
         {
-            string empty = string.Empty;
+            string countdownText = string.Empty;
             if (GameUIManager.userData != null)
             {
                 if (GameUIManager.userData.infinityLifeCountDown > 0)
                 {
-                    string text = (GameUIManager.userData.infinityLifeCountDown / 3600).ToString("00");
-                    string text2 = (GameUIManager.userData.infinityLifeCountDown / 60 % 60).ToString("00");
-                    string text3 = (GameUIManager.userData.infinityLifeCountDown % 60).ToString("00");
-                    empty = "\n<size=16>" + text + ":" + text2 + ":" + text3 + "</size>";
-                    lifeText.text = "999+" + empty;
+                    string hours = (GameUIManager.userData.infinityLifeCountDown / 3600).ToString("00");
+                    string minutes = (GameUIManager.userData.infinityLifeCountDown / 60 % 60).ToString("00");
+                    string seconds = (GameUIManager.userData.infinityLifeCountDown % 60).ToString("00");
+                    countdownText = "\n<size=16>" + hours + ":" + minutes + ":" + seconds + "</size>";
+                    lifeText.text = "999+" + countdownText;
                     return;
                 }
                 if (GameUIManager.userData.currentLifeCountDown != 0)
                 {
-                    string text4 = (GameUIManager.userData.currentLifeCountDown / 60).ToString("00");
-                    string text5 = (GameUIManager.userData.currentLifeCountDown % 60).ToString("00");
-                    empty = "\n<size=16>" + text4 + ":" + text5 + "</size>";
+                    string minutes = (GameUIManager.userData.currentLifeCountDown / 60).ToString("00");
+                    string seconds = (GameUIManager.userData.currentLifeCountDown % 60).ToString("00");
+                    countdownText = "\n<size=16>" + minutes + ":" + seconds + "</size>";
                 }
-                lifeText.text = string.Format(lifeFormat, GameUIManager.userData.currentLife, GameUIManager.GetMaxLife()) + empty;
+                lifeText.text = string.Format(lifeFormat, GameUIManager.userData.currentLife, GameUIManager.GetMaxLife()) + countdownText;
             }
         }
         catch (Exception ex)
@@ -56,20 +56,18 @@ public class LifeCountdownHelper : MonoBehaviour
     {
         GameUIManager.userData.currentLife = 15;
         GameUIManager.userData.currentLifeCountDown = 0;
-        long num = 0L;
-        num = (long)TimeSpan.FromHours(GameUIManager.GetHoursInfinityLife()).TotalSeconds;
-        GameUIManager.userData.infinityLifeCountDown += num;
+        GameUIManager.userData.infinityLifeCountDown += (long)TimeSpan.FromHours(GameUIManager.GetHoursInfinityLife()).TotalSeconds;
     }
 
     public static void AddLife(int life)
     {
-        int num = GameUIManager.GetMaxLife();
+        int maxLife = GameUIManager.GetMaxLife();
         GameUIManager.userData.currentLife += life;
-        if (GameUIManager.userData.currentLife >= num)
+        if (GameUIManager.userData.currentLife >= maxLife)
         {
             if (life == 1)
             {
-                GameUIManager.userData.currentLife = num;
+                GameUIManager.userData.currentLife = maxLife;
             }
             GameUIManager.userData.currentLifeCountDown = 0;
         }

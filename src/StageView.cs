@@ -61,7 +61,7 @@ public class StageView : MonoBehaviour
                 }
 
                 //check ready to play state
-                var checkReadyToPlay = stage.unlock == 1 || !(stage.unlockTemp < DateTime.Now.Ticks);
+                var checkReadyToPlay = stage.unlock == 1 || stage.unlockTemp >= DateTime.Now.Ticks;
                 
                 titleText.text  = track.name;
                 
@@ -422,31 +422,31 @@ public class StageView : MonoBehaviour
         GameUIManager.instance.touchPanel.SetActive(false);
         GameUIManager.Toast.Hide(true);
   
-        var stringError_1 = string.Empty;
-        var stringError_2 = string.Empty;
+        var errorTitle = string.Empty;
+        var errorDetail = string.Empty;
 
         // NotUpdatedCache and lost or missing connection get readable messages. Every other code,
         // such as 5 or 999 from LoadGamePlay, is shown as ERROR# with its number.
         if (status == (int)AssetBundleStatus.NotUpdatedCache)
         {
-            stringError_1 = "Please connect to the internet...";
-            stringError_2 = "to download necessary files";
+            errorTitle = "Please connect to the internet...";
+            errorDetail = "to download necessary files";
         }
         else if (status == (int)AssetBundleStatus.LostConnection
                 || status == (int)AssetBundleStatus.NoInternet)
         {
-            stringError_1 = "Connetion was lost...";
-            stringError_2 = ConnectionHelper.instance.noInternetNotice;
+            errorTitle = "Connetion was lost...";
+            errorDetail = ConnectionHelper.instance.noInternetNotice;
         }
         else
         {
-            stringError_1 = "Unable to load game...";
-            stringError_2 = "Please send us this error report to help fix! ERROR#" + status;
+            errorTitle = "Unable to load game...";
+            errorDetail = "Please send us this error report to help fix! ERROR#" + status;
         }
 
-        GameUIManager.Toast.ShowError(stringError_1 + "\n" + stringError_2);
+        GameUIManager.Toast.ShowError(errorTitle + "\n" + errorDetail);
         // The status line keeps the first line of the error after the toast.
-        GameUIManager.instance.status.text = stringError_1;
+        GameUIManager.instance.status.text = errorTitle;
     }
     #endregion
 }

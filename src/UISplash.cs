@@ -62,7 +62,6 @@ public class UISplash : MonoBehaviour {
         }
         if (loadingBar != null)
         {
-            float fake = loadingBar.value;
             // Adds one unit per frame until the bar reads 100.
             while (loadingBar.value < 100f)
             {
