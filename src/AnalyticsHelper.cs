@@ -31,9 +31,9 @@ public class AnalyticsHelper : MonoBehaviour {
             { "urlAudio", GameUIManager.curTrack!=null ? GameUIManager.curTrack.urlAudio : string.Empty},
             { "urlMidi", GameUIManager.curTrack!=null ? GameUIManager.curTrack.urlMidi : string.Empty}
         };
-        string n=GameUIManager.curTrack!=null ? GameUIManager.curTrack.name : "LoadContent";
-        Analytics.CustomEvent(n, data);
-		FirebaseHelper.Log(n, data);
+        string eventName=GameUIManager.curTrack!=null ? GameUIManager.curTrack.name : "LoadContent";
+        Analytics.CustomEvent(eventName, data);
+		FirebaseHelper.Log(eventName, data);
     }
     public void ShowAd_ToGetLifes(string _action)
     {
@@ -61,11 +61,10 @@ public class AnalyticsHelper : MonoBehaviour {
     }
     
 	public void ButtonClick(string name) {
-        string k = name;
         Dictionary<string, object> data = new Dictionary<string, object>() {
                 { "event", "Click" }
             };
-        Analytics.CustomEvent(k, data);
+        Analytics.CustomEvent(name, data);
     }
     
     public void Event(string _eventName, Dictionary<string, object> _eventData=null)

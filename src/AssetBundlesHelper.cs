@@ -164,13 +164,13 @@ public class AssetBundlesHelper : MonoBehaviour {
             }
             if (typeof(T) == typeof(byte[]))
             {
-                var config = localWWW.bytes;
-                if (config.Length > 0)
+                var bytes = localWWW.bytes;
+                if (bytes.Length > 0)
                 {
                     AnalyticsHelper.instance.LoadContent("Done", string.Empty);
                     UILogView.Log("[DoLoadContent] Done " + fileName + " ");
                     status = AssetBundleStatus.Done;
-                    result(config, (int)status);
+                    result(bytes, (int)status);
                     yield break;
                 }
                 else

@@ -489,8 +489,6 @@ public class FirebaseHelper : MonoBehaviour
         if (status == FirebaseStatus.Initialized)
         {
             var isProcess = true;
-            var trackBase = new TrackBase(track);
-            var trackJson = JsonUtility.ToJson(trackBase);
 
             FirebaseDatabase.DefaultInstance
             .GetReference(instance.gameContent)

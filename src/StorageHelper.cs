@@ -69,8 +69,7 @@ public class StorageHelper
 		try
 		{
 			// Prepare
-			T result;
-			result = default(T);
+			T result = default(T);
 
 			// Init variable
 			string fileNamePath = Application.persistentDataPath + "/" + fileName + ".gd";
