@@ -124,7 +124,7 @@ public class MapRegenaration : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (this.onCoroutine == false)
+        if (!this.onCoroutine)
         {
             if (this.genThread == null && !this.isLoading)
             {
@@ -134,7 +134,6 @@ public class MapRegenaration : MonoBehaviour
                     this.preCount = this.player.mapCount;
 
                     int startCount = this.player.mapCount + 1;
-                    float playerY = this.player.transform.GetPosY();
                     for (int i = startCount - offset - 15; i < startCount + offset + 7; i++)
                     {
                         if (i >= 0 && i < this.allMaps.Count)
@@ -271,8 +270,6 @@ public class MapRegenaration : MonoBehaviour
             atTime = 0,
             mapType = MapType.UP
         };
-
-        int maxLevel = Mathf.Min(this.mapCodes.Count, 3);
 
         yield return this.RegenateMapAtLevel(0, this.currPosGen, speed);
     }
@@ -452,8 +449,7 @@ public class MapRegenaration : MonoBehaviour
         }
         else if (curCode.mapType == MapType.NORMAL)
         {
-            bool isJump = false;
-            isJump = this.lastCode.isJump;
+            bool isJump = this.lastCode.isJump;
 
             Vector3 pos = this.currPosGen + nextLengthVec * 0.5f;
             if (isJump)
@@ -499,13 +495,13 @@ public class MapRegenaration : MonoBehaviour
                     child.transform.position = pos;
                     if (isJump)
                     {
-                        MapJumpBorder corner = this.jumpPrefab.Spawn();
-                        corner.transform.position = pos - nextLengthVec * (MidiUtils.jumpDistance + 0.5f);
-                        corner.transform.SetParent(this.transform, false);
-                        corner.transform.SetRotation2D(child.transform.GetRotation2D());
+                        MapJumpBorder jumpBorder = this.jumpPrefab.Spawn();
+                        jumpBorder.transform.position = pos - nextLengthVec * (MidiUtils.jumpDistance + 0.5f);
+                        jumpBorder.transform.SetParent(this.transform, false);
+                        jumpBorder.transform.SetRotation2D(child.transform.GetRotation2D());
 
-                        corner.SetSize(MidiUtils.jumpDistance);
-                        child.jumpEnd = corner.gameObject;
+                        jumpBorder.SetSize(MidiUtils.jumpDistance);
+                        child.jumpEnd = jumpBorder.gameObject;
                     }
                     child.SetScale(1, Mathf.Max(length, 0));
                 }

@@ -49,7 +49,7 @@ public class MidiUtils
 		var rnd = new System.Random();
 		// Minimum gap between accepted notes, e.g. playerSpeed 5 gives 1/300, about 0.0033
 		// seconds.
-		float msPerNote = 1f / (60f * playerSpeed);
+		float secondsPerNote = 1f / (60f * playerSpeed);
 		var stepNotesList = new List<List<double>> { new List<double>(), new List<double>(), new List<double>() };
 		var preNotes = new double[] { -1, -1, -1 };
 		var minNoteFailed = 0;
@@ -65,15 +65,14 @@ public class MidiUtils
 				{
 					preNotes[i] = stepNotesList[i][stepNotesList[i].Count-1];
 				}
-				var line = (float)usingNotes[x].AtTime / midi.StepTime;
 				var step = usingNotes[x].AtTime - preNotes[i];
-				if (Mathf.Abs((float)step) > msPerNote)
+				if (Mathf.Abs((float)step) > secondsPerNote)
 				{
 					if (step < minStep)
 					{
 						minStep = step;
 					}
-					if (step < msPerNote * 1.5f)
+					if (step < secondsPerNote * 1.5f)
 					{
 						minNoteFailed++;	
 					}
@@ -86,13 +85,12 @@ public class MidiUtils
 			}
 		}
 			
-		var stepNotes = new List<double>();
 		// The first list with the highest count wins; adding a point two seconds after its last
 		// time assumes at least one note was accepted.
-		stepNotes = stepNotesList.FirstOrDefault(sn => sn.Count == stepNotesList.Max(snn => snn.Count)).ToList();
+		var stepNotes = stepNotesList.FirstOrDefault(sn => sn.Count == stepNotesList.Max(snn => snn.Count)).ToList();
 		stepNotes.Add(stepNotes[stepNotes.Count-1] + 2);
 		
-		Debug.Log("[Stage "+GameUIManager.curStage.numb.ToString("#00") + "] minStep: " + minStep.ToString("#0.000") + " - msPerNote: " + msPerNote.ToString("#0.000") + " - playerSpeed: " + playerSpeed.ToString("#0.000") + " - stepNotes: " + stepNotes.Count + " - " + GameUIManager.curTrack.name);
+		Debug.Log("[Stage "+GameUIManager.curStage.numb.ToString("#00") + "] minStep: " + minStep.ToString("#0.000") + " - secondsPerNote: " + secondsPerNote.ToString("#0.000") + " - playerSpeed: " + playerSpeed.ToString("#0.000") + " - stepNotes: " + stepNotes.Count + " - " + GameUIManager.curTrack.name);
 		var rngCount = 0;
 		var rngCurEndCount = rnd.Next(3, 8);
 		var isSmall = false;
@@ -105,7 +103,6 @@ public class MidiUtils
 			// treated as the previous one.
 			var ss = stageSteps.LastOrDefault(c => (int)c.mapType >= 2);
 			var ss0Type = (ss == null) ? MapType.UP : ss.mapType;
-			var preStepMap = (stageSteps.Count == 0) ? 0 : Mathf.FloorToInt((float)stageSteps[stageSteps.Count-1].mapType);
 			
 			if (i < stepNotes.Count-1 && usingNotes[stepNotes[i]].Key == specialNoteKey && !isSmall) {
 				isSmall = rnd.Next(0, 100) < 99;
@@ -168,9 +165,9 @@ public class MidiUtils
 				rngCount++;
 			}
 				
-			// The first step always gets type 1; isJump marks a repeated direction.
+			// The first step always gets START; isJump marks a repeated direction.
 			stageSteps.Add(new PlayerState() { 
-				mapType = (MapType)((i==0) ? 1 : (int)rng), 
+				mapType = (i==0) ? MapType.START : rng, 
 				atTime = (float)stepNotes[i],
 				isJump = (rng == ss0Type),
 				isSmall = isSmall,

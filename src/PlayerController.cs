@@ -340,19 +340,19 @@ public class PlayerController : MonoBehaviour
 
         this.isCanTouch = false;
 
-        var timePerFrame = UIManager.instance.latencySlider.GetValueScaled();
+        var latency = UIManager.instance.latencySlider.GetValueScaled();
 
         UIManager.instance.musicAudioSource.volume = 1;
         UIManager.instance.musicAudioSource.time = elapsedTime;
         UIManager.instance.musicAudioSource.loop = false;
 
-        if (timePerFrame < 0)
+        if (latency < 0)
         {
             this.isStart = true;
             this.isCanTouch = true;
             StartGame();
 
-            while (elapsedTime + timePerFrame < 0)
+            while (elapsedTime + latency < 0)
             {
                 yield return 0;
             }
@@ -363,7 +363,7 @@ public class PlayerController : MonoBehaviour
         {
             UIManager.instance.musicAudioSource.Play();
 
-            while (UIManager.instance.musicAudioSource.time < elapsedTime + timePerFrame)
+            while (UIManager.instance.musicAudioSource.time < elapsedTime + latency)
             {
                 if (!UIManager.instance.musicAudioSource.isPlaying)
                 {
@@ -456,7 +456,7 @@ public class PlayerController : MonoBehaviour
 
         GameUIManager.Toast.ShowLoading(string.Empty, 5);
 
-        DG.Tweening.DOVirtual.DelayedCall(3, () =>
+        DOVirtual.DelayedCall(3, () =>
         {
             GameUIManager.Toast.Hide(true);
             GameUIManager.curStage.totalPlay++;
@@ -727,7 +727,7 @@ public class PlayerController : MonoBehaviour
     public void CheckLightSupport()
     {
         string gpuName = SystemInfo.graphicsDeviceName.ToLower();
-        int lower = 9999;
+        int adrenoModel = 9999;
         if (this.IsLowDevice())
         {
             dynLight = dynLightNoGradient;
@@ -743,7 +743,7 @@ public class PlayerController : MonoBehaviour
             isSupportLightEffect = false;
         }
 
-        else if (gpuName.Contains("adreno") && gpuName.Split(' ') != null && int.TryParse(gpuName.Split(' ').LastOrDefault(), out lower) && lower <= 330)
+        else if (gpuName.Contains("adreno") && gpuName.Split(' ') != null && int.TryParse(gpuName.Split(' ').LastOrDefault(), out adrenoModel) && adrenoModel <= 330)
         {
             dynLight = dynLightNoGradient;
             isSupportLightEffect = false;

@@ -187,17 +187,17 @@ namespace MidiCS
 
         private static MidiEvent Meta(int delta, int type, byte[] body)
         {
-            switch (type)
+            switch ((MetaEventType)type)
             {
-                case 0x00:
+                case MetaEventType.SequenceNumber:
                     return new SequenceNumber(delta, body.Length < 2 ? (ushort)0 : (ushort)((body[0] << 8) | body[1]));
-                case 0x01:
+                case MetaEventType.TextEvent:
                     return new TextEvent(delta, Encoding.UTF8.GetString(body));
-                case 0x02:
+                case MetaEventType.CopyrightNotice:
                     return new CopyrightNotice(delta, Encoding.UTF8.GetString(body));
-                case 0x03:
+                case MetaEventType.TrackName:
                     return new TrackName(delta, Encoding.UTF8.GetString(body));
-                case 0x04:
+                case MetaEventType.InstrumentName:
                     return new InstrumentName(delta, Encoding.UTF8.GetString(body));
                 default:
                     return new RawMetaEvent(delta, (MetaEventType)type, body);
