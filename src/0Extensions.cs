@@ -34,9 +34,9 @@ public static class SpriteExtensions
     public static void SetColor(this SpriteRenderer sprite, int r, int g, int b)
     {
         Color color = sprite.color;
-        color.r = (float)r / 255f;
-        color.g = (float)g / 255f;
-        color.b = (float)b / 255f;
+        color.r = r / 255f;
+        color.g = g / 255f;
+        color.b = b / 255f;
         sprite.color = color;
     }
 
@@ -205,13 +205,12 @@ public static class TransformExtensions
 
     public static float GetRotation2D(this Transform tf, Space space = Space.World)
     {
-        float num = 0f;
-        num = ((space != Space.World) ? tf.localRotation.eulerAngles.z : tf.rotation.eulerAngles.z);
-        if (num >= 180f)
+        float rotation = (space != Space.World) ? tf.localRotation.eulerAngles.z : tf.rotation.eulerAngles.z;
+        if (rotation >= 180f)
         {
-            num -= 360f;
+            rotation -= 360f;
         }
-        return num;
+        return rotation;
     }
 
     public static void SetRotation2D(this Transform tf, float rot, Space space = Space.World)

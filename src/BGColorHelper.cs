@@ -55,9 +55,9 @@ public class BGColorHelper : MonoBehaviour
         {
             GoToNextColor();
         });
-        Color lightColors = this.lightColors[nextIndexColor % bgColors.Length];
-        lightColors.a = 0.13725491f;
-        targetLight.LightMaterial.DOColor(lightColors, animateTime).SetDelay(delay);
+        Color lightColor = lightColors[nextIndexColor % bgColors.Length];
+        lightColor.a = 0.13725491f;
+        targetLight.LightMaterial.DOColor(lightColor, animateTime).SetDelay(delay);
     }
 
     public static Color[] GetColor()

@@ -58,8 +58,8 @@ public class CameraFollow : MonoBehaviour
     private void LateUpdate()
     {
         Vector3 position = base.transform.position;
-        Vector3 target = this.target.transform.position + offset;
-        base.transform.position = Vector3.SmoothDamp(position, target, ref velocity, Time.deltaTime);
+        Vector3 targetPosition = target.transform.position + offset;
+        base.transform.position = Vector3.SmoothDamp(position, targetPosition, ref velocity, Time.deltaTime);
         if (elapsedTimeRotate >= totalTimeRotate || Mathf.Abs(currRotate - newRotate) <= 2f)
         {
             isRotating = false;
@@ -68,8 +68,8 @@ public class CameraFollow : MonoBehaviour
         {
             isRotating = true;
             elapsedTimeRotate += Time.deltaTime;
-            float f = Mathf.Lerp(currRotate, newRotate, elapsedTimeRotate / totalTimeRotate);
-            base.transform.SetRotation2D(f);
+            float rotation = Mathf.Lerp(currRotate, newRotate, elapsedTimeRotate / totalTimeRotate);
+            base.transform.SetRotation2D(rotation);
         }
         if (elapsedTimeZoom >= totalTimeZoom || Mathf.Abs(currZoom - nextZoom) <= 0.1)
         {
@@ -77,8 +77,7 @@ public class CameraFollow : MonoBehaviour
             return;
         }
         isZooming = true;
-        float orthographicSize = Mathf.Lerp(currZoom, nextZoom, elapsedTimeZoom / totalTimeZoom);
-        cam.orthographicSize = orthographicSize;
+        cam.orthographicSize = Mathf.Lerp(currZoom, nextZoom, elapsedTimeZoom / totalTimeZoom);
         elapsedTimeZoom += Time.deltaTime;
     }
 
@@ -87,7 +86,7 @@ public class CameraFollow : MonoBehaviour
         if (!isRotating || rotate == -1f)
         {
             currRotate = base.transform.GetRotation2D();
-            newRotate = ((rotate == -1f) ? 0f : (rotate + currRotate));
+            newRotate = (rotate == -1f) ? 0f : rotate + currRotate;
             elapsedTimeRotate = 0f;
             totalTimeRotate = time;
         }
@@ -98,7 +97,7 @@ public class CameraFollow : MonoBehaviour
         if (!isZooming || isReset)
         {
             currZoom = cam.orthographicSize;
-            nextZoom = ((!isReset) ? zoomSizes[UnityEngine.Random.Range(0, zoomSizes.Length)] : zoomSizes[0]);
+            nextZoom = isReset ? zoomSizes[0] : zoomSizes[UnityEngine.Random.Range(0, zoomSizes.Length)];
             elapsedTimeZoom = 0f;
             totalTimeZoom = time;
         }

@@ -19,7 +19,7 @@ public class CircleEfx : MonoBehaviour
         {
             base.gameObject.Recycle();
         });
-        if ((bool)sprite)
+        if (sprite)
         {
             sprite.SetAlpha(1f);
             sprite.DOFade(0f, totalTime * 0.5f).SetDelay(totalTime * 0.5f);

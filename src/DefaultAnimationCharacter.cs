@@ -35,10 +35,7 @@ public class DefaultAnimationCharacter : ZenAnimCharacter
 
     public override void Update()
     {
-        if(isJumping)
-        {
-        }
-        else
+        if (!isJumping)
         {
             if (elapsedTimeRotate < totalTimeRotate)
             {

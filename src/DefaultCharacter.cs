@@ -39,9 +39,8 @@ public class DefaultCharacter : ZenCharacter
             if (elapsedTimeRotate < totalTimeRotate)
             {
                 elapsedTimeRotate += Time.deltaTime;
-                float f = elapsedTimeRotate / totalTimeRotate;
-                f = Mathf.Lerp(currRotate, newRotate, f);
-                playerDir.SetRotation2D(f, Space.Self);
+                float rotation = Mathf.Lerp(currRotate, newRotate, elapsedTimeRotate / totalTimeRotate);
+                playerDir.SetRotation2D(rotation, Space.Self);
             }
             else
             {
@@ -58,9 +57,9 @@ public class DefaultCharacter : ZenCharacter
         playerMain.localPosition = Vector3.zero;
         playerEfx.localPosition = Vector3.zero;
         moveParticle.Emit(moveParticleMaxEmit);
-        moveParticle.gameObject.SetActive(value: true);
-        playerDir.gameObject.SetActive(value: true);
-        playerEfx.gameObject.SetActive(value: true);
+        moveParticle.gameObject.SetActive(true);
+        playerDir.gameObject.SetActive(true);
+        playerEfx.gameObject.SetActive(true);
         playerEfx.DOKill();
         playerEfx.SetRotation2D(0f);
         isJumping = false;
@@ -80,13 +79,12 @@ public class DefaultCharacter : ZenCharacter
     public override void Jump(float time, Action onCompleted)
     {
         isJumping = true;
-        Vector3 position = base.transform.position;
-        float num = playerDir.GetRotation2D(Space.Self) + (float)(360 * ((UnityEngine.Random.Range(0, 2) == 0) ? 1 : (-1)));
-        float num2 = time * 0.4f;
-        base.transform.DOScale(2f, num2).SetEase(Ease.Linear);
-        base.transform.DOScale(1f, num2).SetDelay(time - num2 * 1.3f).SetEase(Ease.Linear);
+        float endRotation = playerDir.GetRotation2D(Space.Self) + 360 * (UnityEngine.Random.Range(0, 2) == 0 ? 1 : -1);
+        float scaleTime = time * 0.4f;
+        base.transform.DOScale(2f, scaleTime).SetEase(Ease.Linear);
+        base.transform.DOScale(1f, scaleTime).SetDelay(time - scaleTime * 1.3f).SetEase(Ease.Linear);
         playerDir.DOKill();
-        playerDir.DOLocalRotate(Vector3.forward * num, time, RotateMode.FastBeyond360).OnComplete(delegate
+        playerDir.DOLocalRotate(Vector3.forward * endRotation, time, RotateMode.FastBeyond360).OnComplete(delegate
         {
             isJumping = false;
             jumpParticle.Emit(0);
@@ -104,14 +102,14 @@ public class DefaultCharacter : ZenCharacter
             {
                 deadParticle.Emit(deadParticleMaxEmit);
             }
-            playerDir.gameObject.SetActive(value: false);
-            moveParticle.gameObject.SetActive(value: false);
-            playerEfx.gameObject.SetActive(value: false);
+            playerDir.gameObject.SetActive(false);
+            moveParticle.gameObject.SetActive(false);
+            playerEfx.gameObject.SetActive(false);
         });
         if (isCompleted)
         {
             MapChild end = MapRegenaration.instance.GetEnd();
-            if ((bool)end)
+            if (end)
             {
                 base.transform.position = end.transform.position;
             }

@@ -33,9 +33,9 @@ public static class GameScenes
         SceneManager.Register(Game, BuildGame);
     }
 
-    static string Setting(string key, string value)
+    static string Setting(string key, string fallback)
     {
-        return settings.TryGetValue(key, out var s) && !string.IsNullOrEmpty(s) ? s : value;
+        return settings.TryGetValue(key, out var s) && !string.IsNullOrEmpty(s) ? s : fallback;
     }
 
     #region Object helpers

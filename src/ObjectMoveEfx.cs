@@ -64,7 +64,7 @@ public class ObjectMoveEfx : MonoBehaviour
 				circle.SetAlpha(1);
 				var fraction = (t / animClip.length);
 				// The midpoint control point from + dir bends the path sideways.
-				transform.localPosition = CalculateCubicBezierPoint(fraction, from, from + dir, to);
+				transform.localPosition = CalculateQuadraticBezierPoint(fraction, from, from + dir, to);
 				
 				transform.SetRotation2D(Mathf.Lerp(0, rotate, fraction), Space.World);
 				trail.startWidth = 0.25f * transform.GetScaleX();
@@ -103,7 +103,7 @@ public class ObjectMoveEfx : MonoBehaviour
 	/// Computes the quadratic Bézier point u²p0 + 2utp1 + t²p2, e.g. t 0.5 gives 0.25p0 + 0.5p1 +
 	/// 0.25p2. From t 0.95 on, it snaps to p2 if still more than 0.05 away.
 	/// </summary>
-	Vector3 CalculateCubicBezierPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2) {
+	Vector3 CalculateQuadraticBezierPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2) {
 		float u = 1 - t;
 		float tt = t*t;
 		float uu = u*u;

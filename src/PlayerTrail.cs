@@ -18,7 +18,7 @@ public class PlayerTrail : MonoBehaviour
             if (immediately)
             {
                 base.transform.DOKill();
-                if ((bool)trail)
+                if (trail)
                 {
                     trail.Clear();
                 }
@@ -28,7 +28,7 @@ public class PlayerTrail : MonoBehaviour
             {
                 base.transform.DOScale(1f, 5f).OnComplete(delegate
                 {
-                    if ((bool)trail)
+                    if (trail)
                     {
                         trail.Clear();
                     }

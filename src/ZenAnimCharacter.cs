@@ -20,8 +20,7 @@ public abstract class ZenAnimCharacter : ZenCharacter
         currAnimator = GetComponent<Animator>();
         animatorOverrideController = new AnimatorOverrideController(baseController);
         allTrigger = new Dictionary<CharacterState, AnimationClipOverride>();
-        AnimationClipOverride[] array = clipOverrides;
-        foreach (AnimationClipOverride animationClipOverride in array)
+        foreach (AnimationClipOverride animationClipOverride in clipOverrides)
         {
             animatorOverrideController[animationClipOverride.clipNamed] = animationClipOverride.overrideWith;
             allTrigger.Add(animationClipOverride.state, animationClipOverride);
@@ -76,7 +75,7 @@ public abstract class ZenAnimCharacter : ZenCharacter
         if (isCompleted)
         {
             MapChild end = MapRegenaration.instance.GetEnd();
-            if ((bool)end)
+            if (end)
             {
                 base.transform.position = end.transform.position;
             }
